@@ -1,0 +1,19 @@
+namespace CyneBex
+{
+	public class XamarinFormsDefaultConstructorNotFoundException : System.Exception
+	{
+		private readonly string fullTypeName;
+
+		public XamarinFormsDefaultConstructorNotFoundException (string fullTypeName) : base (fullTypeName)
+			=> this.fullTypeName = fullTypeName;
+
+		public string FullTypeName
+			=> fullTypeName;
+	}
+
+	public class XamarinFormsBaseClassNotFoundException : System.Exception
+	{
+		public XamarinFormsBaseClassNotFoundException ()
+		{ }
+	}
+}

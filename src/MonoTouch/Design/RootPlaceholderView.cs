@@ -1,0 +1,19 @@
+using UIKit;
+using CoreGraphics;
+
+namespace MonoTouch.Design
+{
+	class RootPlaceholderView : UIView
+	{
+		public RootPlaceholderView ()
+		{
+		}
+	}
+
+	class RootPlaceholderViewController : UIViewController
+	{
+		public RootPlaceholderViewController() {
+			View = new RootPlaceholderView ();
+		}
+	}
+}
