@@ -92,7 +92,8 @@ namespace MonoTouch.Design
 		public static bool IsDeclaredInMonoTouch(this Type type) {
 			return type.Assembly.FullName == "monotouch, Version=0.0.0.0, Culture=neutral, PublicKeyToken=84e04ff9cfb79065" ||
 		         type.Assembly.FullName == "Xamarin.iOS, Version=0.0.0.0, Culture=neutral, PublicKeyToken=84e04ff9cfb79065" ||
-		         type.Assembly.FullName == "Xamarin.TVOS, Version=0.0.0.0, Culture=neutral, PublicKeyToken=84e04ff9cfb79065";
+		         type.Assembly.FullName == "Xamarin.TVOS, Version=0.0.0.0, Culture=neutral, PublicKeyToken=84e04ff9cfb79065" ||
+		         type.Assembly == typeof(NSObject).Assembly;
 		}
 
 		public static bool IsDeclaredInMonoTouch(this MemberInfo member) {
@@ -197,7 +198,7 @@ namespace MonoTouch.Design
 				dict[newSKey] = defaultValue;
 		}
 
-		public static UIColor GetSystemColor(string name) {
+		public static UIColor GetSystemColor(this string name) {
 			var sel = Selector.GetHandle(name);
 
 			if (uiColor.RespondsToSelector(sel))
@@ -525,6 +526,16 @@ namespace MonoTouch.Design
 
 		public static CGPoint Center(this CGRect rect) {
 			return new CGPoint(rect.X + rect.Width/2, rect.Y + rect.Height/2);
+		}
+
+		public static PointF Center(this RectangleF rect) {
+			return new PointF(rect.X + rect.Width/2, rect.Y + rect.Height/2);
+		}
+
+		public static IEnumerable<T> Except<T>(this IEnumerable<T> source, T item) {
+			foreach (var t in source)
+				if (!EqualityComparer<T>.Default.Equals(t, item))
+					yield return t;
 		}
 
 		public static System.Drawing.PointF Round(this System.Drawing.PointF point) {

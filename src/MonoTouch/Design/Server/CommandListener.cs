@@ -109,7 +109,7 @@ namespace MonoTouch.Design.Server {
 				sw.Start ();
 
 				try {
-					response = Router.Route (request);
+					response = request is SessionCommandRequest sessionRequest ? Router.Route (sessionRequest, sessions [sessionRequest.SessionId]) : Router.Route (request);
 				} catch (Exception e) {
 					// Generic render error occurred.
 					response = new ExceptionErrorResponse (e);

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using MonoTouch.Design.Server;
+using Xunit;
+
+namespace CyneBex.Tests
+{
+	public class SessionTests
+	{
+		[Fact]
+		public void CreateSessionAnswersTheSessionInfo ()
+		{
+			using (var client = new Client ()) {
+				var session = client.Send<CreateSessionResponse> (new CreateSessionRequest ()).Payload;
+
+				Assert.False (string.IsNullOrEmpty (session.Id));
+				Assert.Equal (new Version (12, 0), session.IosVersion);
+				Assert.Equal (DesignSession.ReadXcodeVersion (TestServer.XcodeAppRoot), session.XcodeVersion);
+				Assert.NotEmpty (session.FontLibrary.SystemFonts);
+				Assert.Empty (session.FontLibrary.UserFonts);
+				Assert.NotEmpty (session.LocaleRegistry);
+				Assert.NotEmpty (session.DefaultPredefinedColors);
+				Assert.NotEqual (session.Id, client.CreateSession ());
+			}
+		}
+
+		[Fact]
+		public void UnixSocketListenerServesASession ()
+		{
+			Assert.NotEqual (0, TestServer.Port);
+			var path = Path.Combine (Path.GetTempPath (), Guid.NewGuid () + ".sock");
+			Environment.SetEnvironmentVariable ("UNIX_PORT", path);
+			try {
+				var listener = CommandListener.Create ();
+				TestServer.StartListening (listener);
+			} finally {
+				Environment.SetEnvironmentVariable ("UNIX_PORT", null);
+			}
+			using (var socket = new Socket (AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified)) {
+				socket.Connect (new UnixDomainSocketEndPoint (path));
+				var formatter = new BinaryMessageFormatter (new RobustifiedStream (new NetworkStream (socket)));
+				formatter.WriteAsync (new CreateSessionRequest ()).Wait ();
+				var response = Assert.IsType<CreateSessionResponse> (formatter.ReadAsync<CommandResponse> ().Result);
+				Assert.False (string.IsNullOrEmpty (response.Payload.Id));
+			}
+		}
+
+		[Fact]
+		public void UnknownSessionIsAnsweredWithAnError ()
+		{
+			using (var client = new Client ()) {
+				var response = client.Send<ExceptionErrorResponse> (new PostResourcesRequest { SessionId = "no-such-session", Resources = new ImageResource [0] });
+				Assert.NotNull (response.Error);
+			}
+		}
+
+		[Fact]
+		public void AFrameThatIsNoRequestDropsOnlyThatConnection ()
+		{
+			var log = TestServer.CaptureLog (() => {
+				using (var client = new Client ()) {
+					var garbage = new byte [] { 4, 0, 0, 0, 1, 2, 3, 4 };
+					client.Stream.Write (garbage, 0, garbage.Length);
+					Assert.Equal (0, client.Stream.Read (new byte [4], 0, 4));
+				}
+			});
+			Assert.Contains ("bad request", log);
+			using (var client = new Client ())
+				Assert.NotNull (client.CreateSession ());
+		}
+
+		[Fact]
+		public void WithoutAPortTheServerLogsItsError ()
+		{
+			var log = TestServer.CaptureLog (() => Assert.Null (CommandListener.Create ()));
+			Assert.Contains ("UNIX_PORT", log);
+		}
+	}
+}
