@@ -12,7 +12,8 @@
  *     of these that exists in MonoTouch.Design and derives from ModelObject:
  *     in a WatchKit document "ProxiedWKInterface" + Name, then "ProxiedWK" + Name;
  *     then "Proxied" + Name, where Name is the element name in PascalCase
- *     ("tableViewCell" -> ProxiedTableViewCell, "group" -> ProxiedWKInterfaceGroup);
+ *     ("tableViewCell" -> ProxiedTableViewCell, "group" -> ProxiedWKInterfaceGroup; a watch
+ *     "imageView" goes by "image", ProxiedWKInterfaceImage);
  *     else, by the native type ServerTypeSystem gives the name: a UIViewController ->
  *     ProxiedViewController; a UIView, UIBarItem or UINavigationItem (or anything in a WatchKit
  *     document) -> ProxiedView; anything else -> ProxiedUiKitObject.
@@ -185,7 +186,7 @@ namespace MonoTouch.Design
 
 		static Type FindModelType (string name, bool isWatchKit)
 		{
-			var pascal = name.ToPascalCase ();
+			var pascal = (isWatchKit && name == "imageView" ? "image" : name).ToPascalCase ();
 			var names = isWatchKit ? new [] { "ProxiedWKInterface" + pascal, "ProxiedWK" + pascal, "Proxied" + pascal } : new [] { "Proxied" + pascal };
 			foreach (var n in names) {
 				var type = typeof (Parser).Assembly.GetType ("MonoTouch.Design." + n);

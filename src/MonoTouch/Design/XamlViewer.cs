@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Xamarin.Designer;
 
 namespace MonoTouch.Design
@@ -42,10 +43,10 @@ namespace MonoTouch.Design
 			public string XamarinFormsNoDefaultConstructor { get; set; }
 		}
 
-		// Wraps whatever else fails while the XAML is loaded.
+		// Wraps whatever else fails while the XAML is loaded (for a call through reflection, what the callee threw).
 		public class LoadXamlException : Exception
 		{
-			public LoadXamlException (Exception inner) : base (inner.Message, inner)
+			public LoadXamlException (Exception inner) : base (inner.Message, (inner as TargetInvocationException)?.InnerException ?? inner)
 			{
 			}
 		}
