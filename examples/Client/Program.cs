@@ -59,11 +59,14 @@ static class Program
 			sessionRequest.SessionId = session.Id;
 		formatter.WriteAsync (request).Wait ();
 		var response = formatter.ReadAsync<CommandResponse> ().Result;
+		if (response is T answer)
+			return answer;
 		if (response is ExceptionErrorResponse error)
-			throw new Exception (error.Error.ToString ());
-		if (response is PartialReloadFailedErrorResponse)
-			throw new Exception ("partial reload failed: send the full document first");
-		return (T) response;
+			Console.Error.WriteLine ("error: {0}", error.Error);
+		else
+			Console.Error.WriteLine ("partial reload failed: send the full document first");
+		Environment.Exit (1);
+		return null;
 	}
 
 	static void Run (string command, List<string> args)
@@ -77,6 +80,7 @@ static class Program
 				Type = f.EndsWith (".png") ? ImageResource.ResourceType.Image : ImageResource.ResourceType.Font,
 				ResourceName = Path.GetFileName (f),
 				Content = File.ReadAllBytes (f),
+				Size = f.EndsWith (".png") ? PngSize (File.ReadAllBytes (f)) : SizeF.Empty,
 			}).ToArray ();
 			foreach (var font in Send<PostResourcesResponse> (new PostResourcesRequest { Resources = resources }).Payload)
 				Console.WriteLine ("font {0}: {1}", font.FontFamily, string.Join (", ", font.AvailableStyles));
@@ -119,6 +123,12 @@ static class Program
 			Console.Error.WriteLine ("unknown command {0}", command);
 			break;
 		}
+	}
+
+	// A PNG's width and height, big-endian in its header.
+	static SizeF PngSize (byte[] png)
+	{
+		return new SizeF (System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian (png.AsSpan (16)), System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian (png.AsSpan (20)));
 	}
 
 	// Prints one returned model object and its children, writing each rendered PNG as <id>.png.

@@ -32,7 +32,7 @@ namespace MonoTouch.Design
 		// the parser for its target runtime is made.
 		public static ParseContext CreateRenderingContext (XElement document, Func<DeviceFamily, ServerParser> parserFactory)
 		{
-			var context = new ParseContext (null, document);
+			var context = new ParseContext (null, document) { IsRoot = true };
 			new Parser ().ParseCore (context);
 			context.Parser = parserFactory (context.TargetRuntime);
 			return context;
@@ -43,6 +43,8 @@ namespace MonoTouch.Design
 			return new ParseContext (this, XObject);
 		}
 
+		// The context a load starts at (a rendering context, or one for a reloaded scene or object);
+		// the contexts the parser makes for children are not.
 		public bool IsRoot { get; set; }
 
 		// xml id -> native object, shared by every context of one parse.

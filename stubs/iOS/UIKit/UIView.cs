@@ -1,6 +1,6 @@
 // Stand-in for the iOS platform: UIView. A view holds what it is given (frame, subviews, constraints,
-// colours); there is no constraint solver. Layout runs LayoutSubviews where a view needs it and reports
-// the one conflict it knows: two required constraints pinning one attribute of one view to two constants.
+// colours). Layout reports the one conflict it knows (two required constraints pinning one attribute of one
+// view to two constants), places constrained views with a plain solver and runs LayoutSubviews where needed.
 // Drawing fills each visible view's frame with its background colour.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ using ObjCRuntime;
 namespace UIKit
 {
 	[Register ("UIView")]
-	public unsafe class UIView : NSObject
+	public unsafe class UIView : NSObject, System.ComponentModel.IComponent
 	{
 		// The two methods the program swizzles run through the method table.
 		static readonly IntPtr intrinsicContentSize = MethodTable.Register (typeof (UIView), "intrinsicContentSize",
@@ -54,6 +54,11 @@ namespace UIKit
 		}
 
 		public CGRect Bounds => new CGRect (CGPoint.Empty, frame.Size);
+
+		// A view is a component, so the designer can site it.
+		public System.ComponentModel.ISite Site { get; set; }
+
+		event EventHandler System.ComponentModel.IComponent.Disposed { add { } remove { } }
 
 		public UIView Superview { get; private set; }
 
@@ -159,6 +164,7 @@ namespace UIKit
 		public virtual void LayoutIfNeeded ()
 		{
 			ReportConflicts ();
+			PlaceConstrainedViews ();
 			Layout ();
 		}
 
@@ -231,6 +237,77 @@ namespace UIKit
 				((delegate* unmanaged<IntPtr, IntPtr, IntPtr, IntPtr, IntPtr, void>) MethodTable.Lookup (this, willBreakConstraint))
 					(Handle, willBreakConstraint, IntPtr.Zero, c.Handle, conflicting.Handle);
 			}
+		}
+
+		// The plain solver: each view that does not translate its autoresizing mask takes, on each
+		// axis, its position and length from what the required equalities installed below this view
+		// pin of its minimum, maximum, centre and size (two of them, or one and its current length).
+		// Passes repeat while frames move, so a view placed after another follows it.
+		void PlaceConstrainedViews ()
+		{
+			var installed = SelfAndDescendants.SelectMany (v => v.constraints).Where (c => !c.Broken && c.Priority >= 1000 && c.Relation == NSLayoutRelation.Equal).ToList ();
+			for (int pass = 0, moved = 1; moved > 0 && pass <= installed.Count; pass++) {
+				var pins = new Dictionary<(UIView, int), nfloat []> ();
+				foreach (var c in installed) {
+					var first = c.FirstItem as UIView;
+					var second = c.SecondItem as UIView;
+					var free = second != null && second.IsDescendantOf (first) ? second : first;
+					int a1 = Term (c.FirstAttribute), a2 = Term (c.SecondAttribute);
+					if (free == null || free.Superview == null || free.TranslatesAutoresizingMaskIntoConstraints || a1 < 0 || (c.SecondItem != null && (second == null || a2 < 0)))
+						continue;
+					var value = free == first ? c.Multiplier * (second == null ? 0 : second.Term (a2, free.Superview)) + c.Constant : (first.Term (a1, free.Superview) - c.Constant) / c.Multiplier;
+					var term = free == first ? a1 : a2;
+					if (!pins.TryGetValue ((free, term / 4), out var pin))
+						pins [(free, term / 4)] = pin = new [] { nfloat.NaN, nfloat.NaN, nfloat.NaN, nfloat.NaN };
+					pin [term % 4] = value;
+				}
+				moved = 0;
+				foreach (var ((view, axis), p) in pins) {
+					var f = view.frame;
+					nfloat min = axis == 0 ? f.X : f.Y, size = axis == 0 ? f.Width : f.Height;
+					bool Has (int k) => !nfloat.IsNaN (p [k]);
+					if (Has (3))
+						size = p [3];
+					else if (Has (0) && Has (1))
+						size = p [1] - p [0];
+					else if (Has (2) && (Has (0) || Has (1)))
+						size = 2 * nfloat.Abs (p [2] - (Has (0) ? p [0] : p [1]));
+					min = Has (0) ? p [0] : Has (1) ? p [1] - size : Has (2) ? p [2] - size / 2 : min;
+					var placed = axis == 0 ? new CGRect (min, f.Y, size, f.Height) : new CGRect (f.X, min, f.Width, size);
+					if (placed != f) {
+						view.Frame = placed;
+						moved++;
+					}
+				}
+			}
+		}
+
+		// Attribute -> axis * 4 + (minimum, maximum, centre, size); -1 for those the solver leaves.
+		static int Term (NSLayoutAttribute attribute)
+		{
+			return Array.IndexOf (new [] { NSLayoutAttribute.Left, NSLayoutAttribute.Right, NSLayoutAttribute.CenterX, NSLayoutAttribute.Width,
+				NSLayoutAttribute.Top, NSLayoutAttribute.Bottom, NSLayoutAttribute.CenterY, NSLayoutAttribute.Height },
+				attribute == NSLayoutAttribute.Leading ? NSLayoutAttribute.Left : attribute == NSLayoutAttribute.Trailing ? NSLayoutAttribute.Right : attribute);
+		}
+
+		// The value of a term in the coordinates of reference (the view's own bounds when it is the reference).
+		nfloat Term (int term, UIView reference)
+		{
+			nfloat x = 0, y = 0;
+			for (var v = this; v != null && v != reference; v = v.Superview) {
+				x += v.frame.X;
+				y += v.frame.Y;
+			}
+			nfloat min = term < 4 ? x : y, size = term < 4 ? frame.Width : frame.Height;
+			return new [] { min, min + size, min + size / 2, size } [term % 4];
+		}
+
+		bool IsDescendantOf (UIView view)
+		{
+			for (var s = Superview; s != null; s = s.Superview)
+				if (s == view)
+					return true;
+			return false;
 		}
 
 		// UIKit logs the conflict; the system log here is empty.
