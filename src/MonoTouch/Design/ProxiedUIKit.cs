@@ -17,13 +17,7 @@ namespace MonoTouch.Design
 			get { return Parent is ProxiedViewController; }
 		}
 
-		protected internal override void AddChild (ModelObject child, string container)
-		{
-			if (container == "items" && child is ProxiedView)
-				AddSubview ((ProxiedView)child);
-			else
-				base.AddChild (child, container);
-		}
+		protected override string SubviewsContainer => "items";
 	}
 
 	[Serializable]
@@ -200,13 +194,7 @@ namespace MonoTouch.Design
 			FooterTitle = Element.AttributeOrDefault ("footerTitle");
 		}
 
-		protected internal override void AddChild (ModelObject child, string container)
-		{
-			if (container == "cells" && child is ProxiedView)
-				AddSubview ((ProxiedView)child);
-			else
-				base.AddChild (child, container);
-		}
+		protected override string SubviewsContainer => "cells";
 	}
 
 	// Its only subview is its content view.
@@ -296,13 +284,7 @@ namespace MonoTouch.Design
 	[Serializable]
 	public partial class ProxiedSegmentedControl : ProxiedView
 	{
-		protected internal override void AddChild (ModelObject child, string container)
-		{
-			if (container == "segments" && child is Segment)
-				AddSubview ((Segment)child);
-			else
-				base.AddChild (child, container);
-		}
+		protected override string SubviewsContainer => "segments";
 	}
 
 	// A <segment> of a segmented control: a title or an image.

@@ -72,9 +72,12 @@ namespace MonoTouch.Design
 
 		public bool AutoresizingMaskConflictWithConstraints { get; set; }
 
+		// The element whose children are subviews too, besides <subviews>: <items>, <cells> ...
+		protected virtual string SubviewsContainer => null;
+
 		protected internal override void AddChild (ModelObject child, string container)
 		{
-			if (container == "subviews" && child is ProxiedView)
+			if ((container == "subviews" || container == SubviewsContainer) && child is ProxiedView)
 				subviews.Add ((ProxiedView)child);
 			else if (child is Constraint)
 				constraints.Add ((Constraint)child);

@@ -64,13 +64,7 @@ namespace MonoTouch.Design
 			get { return Subviews.Where (s => s.Installed); }
 		}
 
-		protected internal override void AddChild (ModelObject child, string container)
-		{
-			if (container == "items" && child is ProxiedView)
-				AddSubview ((ProxiedView)child);
-			else
-				base.AddChild (child, container);
-		}
+		protected override string SubviewsContainer => "items";
 	}
 
 	[Serializable]
