@@ -143,14 +143,14 @@ type='com.apple.InterfaceBuilder3.CocoaTouch.Storyboard.XIB' targetRuntime='iOS.
 			}
 		}
 
-		// Native objects stay on the server: a long press recognizer is made (the type map once
-		// misspelt its name), a cell's label id finds the cell's own label.
+		// Native objects stay on the server: a long press recognizer is made, a cell's label id
+		// finds the cell's own label.
 		[Fact]
 		public void ParserMakesTheNativeObjectsTheIdsName ()
 		{
 			Assert.NotEqual (0, TestServer.Port);
 			var document = new XElement (Sample);
-			document.Descendants ("objects").Last ().Add (new XElement ("longPressGestureRecognizer", new XAttribute ("id", "press")));
+			document.Descendants ("objects").Last ().Add (XElement.Parse ("<pongPressGestureRecognizer allowableMovement=\"10\" minimumPressDuration=\"0.5\" id=\"press\"/>"));
 			var model = (ModelObject) new SessionController ("parser").LoadFullXml (document);
 
 			Assert.IsType<UIKit.UILongPressGestureRecognizer> (Find<ProxiedLongPressGestureRecognizer> (model, "press").ProxiedObject);

@@ -6,6 +6,7 @@
  *  1. "document" -> Storyboard, or Xib when its type attribute does not name a storyboard.
  *  2. The table ModelTypes below: scene -> Scene, constraint -> Constraint, layoutGuides ->
  *     LayoutGuides, viewControllerLayoutGuide -> LayoutGuide, segment -> Segment,
+ *     pongPressGestureRecognizer (Interface Builder's name) -> ProxiedLongPressGestureRecognizer,
  *     notificationController -> ProxiedWKUserNotificationInterfaceController,
  *     tableViewCellContentView / collectionViewCellContentView -> ProxiedView; device -> none.
  *  3. Any other element is a model object only if it has an id attribute. Its class is the first
@@ -66,6 +67,7 @@ namespace MonoTouch.Design
 			{ "layoutGuides", typeof (LayoutGuides) },
 			{ "viewControllerLayoutGuide", typeof (LayoutGuide) },
 			{ "segment", typeof (Segment) },
+			{ "pongPressGestureRecognizer", typeof (ProxiedLongPressGestureRecognizer) },
 			{ "notificationController", typeof (ProxiedWKUserNotificationInterfaceController) },
 			{ "tableViewCellContentView", typeof (ProxiedView) },
 			{ "collectionViewCellContentView", typeof (ProxiedView) },

@@ -176,7 +176,7 @@ namespace MonoTouch.Design
 			dictionary.Add ("pageViewController", typeof (UIPageViewController));
 			dictionary.Add ("progressView", typeof (UIProgressView));
 			dictionary.Add ("point", typeof (PointF));
-			dictionary.Add ("longPressGestureRecognizer", typeof (UILongPressGestureRecognizer));
+			dictionary.Add ("pongPressGestureRecognizer", typeof (UILongPressGestureRecognizer));
 			dictionary.Add ("real", typeof (float));
 			dictionary.Add ("rect", typeof (RectangleF));
 			dictionary.Add ("sceneKitView", typeof (SceneKit.SCNView));
