@@ -26,7 +26,8 @@ namespace User {
 
 	[Register (""GaugeView"")]
 	public class GaugeView : UIView {
-		public GaugeView (IntPtr handle) : base (handle) { }
+		public static GaugeView Made;
+		public GaugeView (IntPtr handle) : base (handle) { Made = this; }
 		[Export (""level""), Browsable (true)] public NFloat Level { get; set; }
 		[Export (""mode""), Browsable (true)] public Mode Mode { get; set; }
 	}
@@ -70,7 +71,12 @@ namespace User {
 				Assert.Equal ("number", properties ["mode"].Format);
 				Assert.Equal (new [] { ":Default Value", "0:A", "5:B" }, properties ["mode"].Values.Select (v => v.Value + ":" + v.Name));
 				Assert.Equal ("no gauge today", classes ["BrokenView"].StaticCtorException.Message);
-				Assert.Equal (new SizeF (6, 3), ResourceTests.Render (client, id) ["image"].IntrinsicSize);
+				var views = ResourceTests.Render (client, id, @"<view customClass='GaugeView' id='gauge'><rect key='frame' x='0' y='150' width='50' height='50'/>
+<userDefinedRuntimeAttributes><userDefinedRuntimeAttribute type='number' keyPath='level'><real key='value' value='0.5'/></userDefinedRuntimeAttribute></userDefinedRuntimeAttributes></view>");
+				Assert.Equal (new SizeF (6, 3), views ["image"].IntrinsicSize);
+				Assert.Null (views ["gauge"].Error);
+				var made = (UIView) AppDomain.CurrentDomain.GetAssemblies ().Last (a => a.GetName ().Name == "UserViews").GetType ("User.GaugeView").GetField ("Made").GetValue (null);
+				Assert.Equal (0.5, (double) (System.Runtime.InteropServices.NFloat) made.GetType ().GetProperty ("Level").GetValue (made));
 			}
 		}
 

@@ -69,9 +69,9 @@ namespace CyneBex.Tests
 			return client.Send<PostResourcesResponse> (new PostResourcesRequest { SessionId = id, Resources = resources }).Payload;
 		}
 
-		internal static Dictionary<string, ProxiedView> Render (Client client, string id)
+		internal static Dictionary<string, ProxiedView> Render (Client client, string id, string subview = "")
 		{
-			var xml = new XElement ("render", new XAttribute ("xamarin-freeze-misplacements", "false"), new XElement ("full", XElement.Parse (Storyboard)));
+			var xml = new XElement ("render", new XAttribute ("xamarin-freeze-misplacements", "false"), new XElement ("full", XElement.Parse (Storyboard.Replace ("</subviews>", subview + "</subviews>"))));
 			var result = client.Send<RenderStoryboardResponse> (new RenderStoryboardRequest { SessionId = id, Xml = xml.ToString (), ViewsToHide = new string [0] });
 			return ((ModelObject) Assert.Single (result.Payload)).WalkChildren ().OfType<ProxiedView> ().ToDictionary (v => v.Id);
 		}

@@ -1,12 +1,19 @@
 // Stand-in for the iOS platform: NSObject, the base of every object the program hands around by handle.
 using System;
+using System.Runtime.InteropServices;
 using CoreGraphics;
 using ObjCRuntime;
 
 namespace Foundation
 {
-	public class NSObject : INativeObject, IDisposable
+	public unsafe class NSObject : INativeObject, IDisposable
 	{
+		// Every class answers init, inherited from NSObject; it returns the receiver.
+		static readonly IntPtr init = MethodTable.Register (typeof (NSObject), "init", (IntPtr) (delegate* unmanaged<IntPtr, IntPtr, IntPtr>) &InitImp);
+
+		[UnmanagedCallersOnly]
+		static IntPtr InitImp (IntPtr id, IntPtr sel) => id;
+
 		public NSObject ()
 		{
 			Handle = Runtime.NewHandle ();
