@@ -80,6 +80,23 @@ namespace User {
 			}
 		}
 
+		// In a server that has rendered nothing yet, a posted class that loads an image by name in
+		// its static constructor gets the bundle's answer, not a crash.
+		[Fact]
+		public void AnImageLoadedBeforeAnyRenderFallsBackToTheBundle ()
+		{
+			var dll = XamlTests.Compile ("IconViews", @"using System; using Foundation; using UIKit;
+[Register (""IconView"")] public class IconView : UIView {
+	public static readonly UIImage Icon = UIImage.FromBundle (""icon"");
+	public IconView (IntPtr handle) : base (handle) { }
+}");
+			OwnProcess.Run (AppContext.BaseDirectory, (send, session) => {
+				var classes = Assert.IsType<PostAssembliesResponse> (send (new PostAssembliesRequest { SessionId = session,
+					Assemblies = new [] { new AssemblyResource { Name = "IconViews", Content = dll } } })).Payload;
+				Assert.Null (classes ["IconView"].StaticCtorException);
+			});
+		}
+
 		[Register ("Hidden"), DesignTimeVisible (false)]
 		public class HiddenView : UIView { public HiddenView (IntPtr handle) : base (handle) { } }
 

@@ -144,18 +144,22 @@ type='com.apple.InterfaceBuilder3.CocoaTouch.Storyboard.XIB' targetRuntime='iOS.
 		}
 
 		// Native objects stay on the server: a long press recognizer is made, a cell's label id
-		// finds the cell's own label.
+		// finds the cell's own label, a CMYK colour takes its magenta and yellow in that order.
 		[Fact]
 		public void ParserMakesTheNativeObjectsTheIdsName ()
 		{
 			Assert.NotEqual (0, TestServer.Port);
 			var document = new XElement (Sample);
 			document.Descendants ("objects").Last ().Add (XElement.Parse ("<pongPressGestureRecognizer allowableMovement=\"10\" minimumPressDuration=\"0.5\" id=\"press\"/>"));
+			document.Descendants ("subviews").First ().Add (XElement.Parse ("<view id=\"cmyk\"><rect key=\"frame\" x=\"0.0\" y=\"0.0\" width=\"50\" height=\"50\"/>" +
+				"<color key=\"backgroundColor\" cyan=\"0.0\" magenta=\"1\" yellow=\"0.0\" black=\"0.0\" alpha=\"1\" colorSpace=\"custom\" customColorSpace=\"genericCMYKColorSpace\"/></view>"));
 			var model = (ModelObject) new SessionController ("parser").LoadFullXml (document);
 
 			Assert.IsType<UIKit.UILongPressGestureRecognizer> (Find<ProxiedLongPressGestureRecognizer> (model, "press").ProxiedObject);
 			var cell = (UIKit.UITableViewCell) Find<ProxiedTableViewCell> (model, "vc-cell").ProxiedObject;
 			Assert.Same (cell.TextLabel, Find<ProxiedView> (model, "vc-cell-label").ProxiedObject);
+			((UIKit.UIView) Find<ProxiedView> (model, "cmyk").ProxiedObject).BackgroundColor.GetRGBA (out var r, out var g, out var b, out var a);
+			Assert.Equal (new [] { 1.0, 0, 1, 1 }, new [] { r, g, b, a }.Select (c => (double) c));
 		}
 
 		[Fact]

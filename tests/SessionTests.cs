@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using MonoTouch.Design.Server;
 using Xunit;
@@ -45,6 +46,31 @@ namespace CyneBex.Tests
 				var response = Assert.IsType<CreateSessionResponse> (formatter.ReadAsync<CommandResponse> ().Result);
 				Assert.False (string.IsNullOrEmpty (response.Payload.Id));
 			}
+		}
+
+		// HTTP_PORT listens on this machine's loopback address alone, not on its other addresses
+		// (127.0.0.2 stands for them: Linux routes all of 127/8 to the loopback device).
+		[Fact]
+		public void HttpPortListenerServesThisMachineAlone ()
+		{
+			var probe = new TcpListener (IPAddress.Loopback, 0);
+			probe.Start ();
+			var port = ((IPEndPoint) probe.LocalEndpoint).Port;
+			probe.Stop ();
+			Environment.SetEnvironmentVariable ("HTTP_PORT", port.ToString ());
+			try {
+				TestServer.StartListening (CommandListener.Create ());
+			} finally {
+				Environment.SetEnvironmentVariable ("HTTP_PORT", null);
+			}
+			using (var tcp = new TcpClient ()) {
+				tcp.Connect (IPAddress.Loopback, port);
+				var formatter = new BinaryMessageFormatter (new RobustifiedStream (tcp.GetStream ()));
+				formatter.WriteAsync (new CreateSessionRequest ()).Wait ();
+				Assert.IsType<CreateSessionResponse> (formatter.ReadAsync<CommandResponse> ().Result);
+			}
+			using (var tcp = new TcpClient ())
+				Assert.Throws<SocketException> (() => tcp.Connect (IPAddress.Parse ("127.0.0.2"), port));
 		}
 
 		[Fact]

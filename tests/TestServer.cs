@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -60,6 +61,40 @@ namespace CyneBex.Tests
 				Console.SetError (old);
 			}
 			return log.ToString ();
+		}
+	}
+
+	// The server as a process of its own, started from the folder given on a unix socket: the
+	// action gets a sender and a session id, and the process ends with it.
+	static class OwnProcess
+	{
+		public static void Run (string dir, Action<Func<CommandRequest, CommandResponse>, string> action)
+		{
+			var path = Path.Combine (Path.GetTempPath (), Guid.NewGuid () + ".sock");
+			var start = new ProcessStartInfo ("dotnet") { ArgumentList = { Path.Combine (dir, "CyneBex.iOS.dll") }, RedirectStandardError = true, RedirectStandardOutput = true };
+			start.Environment ["UNIX_PORT"] = path;
+			start.Environment ["XCODE_APP_ROOT"] = TestServer.XcodeAppRoot;
+			start.Environment ["MONOTOUCH_ASSEMBLY_ROOT"] = dir;
+			using (var server = Process.Start (start))
+			using (var socket = new Socket (AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified)) {
+				try {
+					server.BeginErrorReadLine ();
+					server.BeginOutputReadLine ();
+					for (int i = 0; i < 300 && !File.Exists (path) && !server.HasExited; i++)
+						Thread.Sleep (100);
+					socket.Connect (new UnixDomainSocketEndPoint (path));
+					var formatter = new BinaryMessageFormatter (new RobustifiedStream (new NetworkStream (socket)));
+					Func<CommandRequest, CommandResponse> send = request => {
+						formatter.WriteAsync (request).Wait ();
+						return formatter.ReadAsync<CommandResponse> ().Result;
+					};
+					action (send, ((CreateSessionResponse) send (new CreateSessionRequest ())).Payload.Id);
+				} finally {
+					server.Kill ();
+					server.WaitForExit ();
+					File.Delete (path);
+				}
+			}
 		}
 	}
 

@@ -1,12 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using MonoTouch.Design;
@@ -22,16 +19,25 @@ namespace CyneBex.Tests
 		// Label 20 points high, 6 points spacing, then the box 50 points high.
 		static string Page (string attributes = "") => $"<ContentPage {Forms} {attributes} BackgroundColor=\"Yellow\"><StackLayout><Label Text=\"Hi\" /><BoxView Color=\"Blue\" HeightRequest=\"50\" /></StackLayout></ContentPage>";
 
-		// The app's assembly: a page class whose constructor loads its XAML, then turns the page red.
+		// The app's assembly: a page class whose constructor loads its XAML, then turns the page red,
+		// and a page whose renderer is a green view, not a view controller.
 		static readonly Lazy<byte []> app = new Lazy<byte []> (() => Compile ("Demo", @"
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.iOS;
 using Xamarin.Forms.Xaml;
+[assembly: ExportRenderer (typeof (Demo.ViewPage), typeof (Demo.ViewPageRenderer))]
 namespace Demo {
 	public class RedPage : ContentPage { public RedPage () { this.LoadFromXaml (typeof (RedPage)); BackgroundColor = Color.Red; } }
 	public class ArgPage : ContentPage { public ArgPage (int a) { } }
+	public class ViewPage : ContentPage { }
+	public class ViewPageRenderer : UIKit.UIView, IVisualElementRenderer {
+		public VisualElement Element { get; private set; }
+		public UIKit.UIView NativeView => this;
+		public void SetElement (VisualElement element) { Element = element; BackgroundColor = UIKit.UIColor.FromRGBA (0f, 1f, 0f, 1f); }
+	}
 }"));
 
-		static byte [] Compile (string name, string source)
+		internal static byte [] Compile (string name, string source)
 		{
 			var refs = ((string) AppContext.GetData ("TRUSTED_PLATFORM_ASSEMBLIES")).Split (Path.PathSeparator)
 				.Where (p => Path.GetFileNameWithoutExtension (p) != name).Select (p => MetadataReference.CreateFromFile (p));
@@ -98,6 +104,10 @@ namespace Demo {
 				var page = Decode (Render (client.Send, session, Page ("x:Class=\"Demo.RedPage\""), "Demo").Images.Single ());
 				Assert.Equal (Color.Blue.ToArgb (), page.Argb (100, 100));
 				Assert.Equal (Color.Red.ToArgb (), page.Argb (100, 290));
+
+				var view = Decode (Render (client.Send, session, Page ("x:Class=\"Demo.ViewPage\""), "Demo").Images.Single ());
+				Assert.Equal ((200, 300), (view.Width, view.Height));
+				Assert.Equal (Color.Lime.ToArgb (), view.Argb (100, 290));
 			}
 		}
 
@@ -129,32 +139,7 @@ namespace Demo {
 					File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
 				File.WriteAllBytes (Path.Combine (dir, "Xamarin.Forms.Xaml.dll"), Compile ("Xamarin.Forms.Xaml",
 					"namespace Xamarin.Forms.Xaml { static class XamlLoader { static object Create (string xaml, bool doNotThrow) => null; } }"));
-				var path = Path.Combine (dir, "server.sock");
-				var start = new ProcessStartInfo ("dotnet") { ArgumentList = { Path.Combine (dir, "CyneBex.iOS.dll") }, RedirectStandardError = true, RedirectStandardOutput = true };
-				start.Environment ["UNIX_PORT"] = path;
-				start.Environment ["XCODE_APP_ROOT"] = TestServer.XcodeAppRoot;
-				start.Environment ["MONOTOUCH_ASSEMBLY_ROOT"] = dir;
-				using (var server = Process.Start (start))
-				using (var socket = new Socket (AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified)) {
-					try {
-						server.BeginErrorReadLine ();
-						server.BeginOutputReadLine ();
-						for (int i = 0; i < 300 && !File.Exists (path) && !server.HasExited; i++)
-							Thread.Sleep (100);
-						socket.Connect (new UnixDomainSocketEndPoint (path));
-						var formatter = new BinaryMessageFormatter (new RobustifiedStream (new NetworkStream (socket)));
-						Func<CommandRequest, CommandResponse> send = request => {
-							formatter.WriteAsync (request).Wait ();
-							return formatter.ReadAsync<CommandResponse> ().Result;
-						};
-						var session = ((CreateSessionResponse) send (new CreateSessionRequest ())).Payload.Id;
-
-						Assert.True (Render (send, session, Page ()).XamarinFormsTooOld);
-					} finally {
-						server.Kill ();
-						server.WaitForExit ();
-					}
-				}
+				OwnProcess.Run (dir, (send, session) => Assert.True (Render (send, session, Page ()).XamarinFormsTooOld));
 			} finally {
 				Directory.Delete (dir, true);
 			}

@@ -31,7 +31,7 @@ namespace MonoTouch.Design
 		public override nfloat GetHeightForRow (UITableView tableView, NSIndexPath indexPath)
 		{
 			float size;
-			var cell = Sections [indexPath.Section][indexPath.Row];
+			var cell = Sections [(int)indexPath.Section][(int)indexPath.Row];
 			if (CustomRowHeight.TryGetValue (cell, out size))
 				return size;
 			
@@ -40,7 +40,7 @@ namespace MonoTouch.Design
 		
 		public override UITableViewCell GetCell (UITableView tableView, NSIndexPath indexPath)
 		{
-			return Sections [indexPath.Section][indexPath.Row];
+			return Sections [(int)indexPath.Section][(int)indexPath.Row];
 		}
 		
 		public override nint NumberOfSections (UITableView tableView)

@@ -21,7 +21,7 @@ namespace MonoTouch.Design
 				self [inKey] = img;
 		}
 
-		public static void TrySetValue (this NSDictionary self, string key, NSObject value)
+		public static void TrySetValue (this NSMutableDictionary self, string key, NSObject value)
 		{
 			var skey = (NSString)key;
 			if (!self.ContainsKey (skey)) {

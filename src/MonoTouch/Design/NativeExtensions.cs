@@ -227,7 +227,8 @@ namespace MonoTouch.Design
 			var rgb = new CGColor(CGColorSpace.CreateGenericRgb(), new[] {
 				(nfloat) color.Item1,
 				(nfloat) color.Item2,
-				(nfloat) color.Item3
+				(nfloat) color.Item3,
+				(nfloat) 1
 			});
 
 			return new CGColor(rgb, (nfloat) color.Item4);
@@ -572,8 +573,8 @@ namespace MonoTouch.Design
 			RetainNonatomic = 1,
 			CopyNonatomic = 3,
 
-			Retain = 1401,
-			Copy = 1403
+			Retain = 0x301,
+			Copy = 0x303
 		}
 
 		public static void SetAssociatedObject(

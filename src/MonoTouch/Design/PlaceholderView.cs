@@ -99,7 +99,7 @@ namespace MonoTouch.Design
                 ctx.FillRect (bounds);
                 
                 if (NativeExtensions.ApplicationUsesLegacyUI) {
-                    var strokeColor = new CGColor (CGColorSpace.CreateGenericRgb (), new nfloat[] { 0, 0, 0 });
+                    var strokeColor = new CGColor (CGColorSpace.CreateGenericRgb (), new nfloat[] { 0, 0, 0, 1 });
                     
                     ctx.SetStrokeColor (strokeColor);
                     ctx.SetLineWidth (10);

@@ -91,6 +91,7 @@ namespace MonoTouch.Design
 		{
 			var v = new State ();
 			v.ControlState = state;
+			v.AttributedTitle = btn.GetAttributedTitle (state);
 			v.Title = btn.Title (state);
 			v.TitleColor = btn.TitleColor (state);
 			v.TitleShadowColor = btn.TitleShadowColor (state);

@@ -138,10 +138,10 @@ namespace MonoTouch.Design
 
 			var insetElement = context.AsXElement.ElementByKey ("sectionInset") ?? new XElement ("inset");
 			layout.SectionInset = new UIEdgeInsets (
-				insetElement.AttributeOrDefault ("maxY", 0f),
+				insetElement.AttributeOrDefault ("minY", 0f),
 				insetElement.AttributeOrDefault ("minX", 0f),
-				insetElement.AttributeOrDefault ("maxX", 0f),
-				insetElement.AttributeOrDefault ("minY", 0f)
+				insetElement.AttributeOrDefault ("maxY", 0f),
+				insetElement.AttributeOrDefault ("maxX", 0f)
 				);
 			layout.MinimumInteritemSpacing = context.AsXElement.AttributeOrDefault ("minimumInteritemSpacing", 0f);
 			layout.MinimumLineSpacing = context.AsXElement.AttributeOrDefault ("minimumLineSpacing", 0f);
@@ -319,7 +319,7 @@ namespace MonoTouch.Design
 
 		static NSData CreateMutableData (XElement element)
 		{
-			return NSData.FromString(element.Value);
+			return NSData.FromArray(Convert.FromBase64String(element.Value));
 		}
 
 		public static NSDate CreateDate (ParseContext context)

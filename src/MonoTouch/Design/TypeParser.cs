@@ -108,8 +108,8 @@ namespace MonoTouch.Design
 							space = CoreGraphics.CGColorSpace.CreateDeviceCmyk ();
 							components = new nfloat [] {
 								elem.AttributeOrDefault<float> ("cyan", 0),
+								elem.AttributeOrDefault<float> ("magenta", 0),
 								elem.AttributeOrDefault<float> ("yellow", 0),
-								elem.AttributeOrDefault<float> ("megenta", 0),
 								elem.AttributeOrDefault<float> ("black", 0),
 								alpha
 							};

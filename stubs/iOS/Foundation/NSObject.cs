@@ -189,13 +189,13 @@ namespace Foundation
 
 	public class NSIndexPath : NSObject
 	{
-		public int Section { get; private set; }
+		public nint Section { get; private set; }
 
-		public int Row { get; private set; }
+		public nint Row { get; private set; }
 
 		public nint Item => Row;
 
-		public static NSIndexPath FromItemSection (nint item, nint section) => new NSIndexPath { Row = (int) item, Section = (int) section };
+		public static NSIndexPath FromItemSection (nint item, nint section) => new NSIndexPath { Row = item, Section = section };
 
 		public static NSIndexPath FromRowSection (nint row, nint section) => FromItemSection (row, section);
 	}

@@ -98,7 +98,7 @@ namespace UIKit
 
 		public CGRect RectForSection (nint section) => sections [(int) section].Frame;
 
-		public CGRect RectForRowAtIndexPath (NSIndexPath indexPath) => sections [indexPath.Section].Rows [indexPath.Row];
+		public CGRect RectForRowAtIndexPath (NSIndexPath indexPath) => sections [(int) indexPath.Section].Rows [(int) indexPath.Row];
 
 		public override void LayoutSubviews ()
 		{

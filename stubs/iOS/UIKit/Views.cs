@@ -147,6 +147,8 @@ namespace UIKit
 
 		public string Title (UIControlState state) => Get<string> ("title", state);
 
+		public NSAttributedString GetAttributedTitle (UIControlState state) => Get<NSAttributedString> ("attributedTitle", state);
+
 		public UIColor TitleColor (UIControlState state) => Get<UIColor> ("titleColor", state);
 
 		public UIColor TitleShadowColor (UIControlState state) => Get<UIColor> ("titleShadowColor", state);

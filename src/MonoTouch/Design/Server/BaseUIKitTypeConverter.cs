@@ -97,7 +97,7 @@ namespace MonoTouch.Design.Server
 				           (bytes [0] << 16) +
 				           (bytes [1] << 8) +
 				           (bytes [2]);
-				if (bytes [3] > 0 || forceAlpha) {
+				if (bytes [3] < 255 || forceAlpha) {
 					return "#" + argb.ToString ("x8");
 				}
 				return "#" + argb.ToString ("x6");
@@ -181,7 +181,7 @@ namespace MonoTouch.Design.Server
 
 		string FormatFontName (string name)
 		{
-			if (name.EndsWith ("Regular"))
+			if (name.EndsWith (" Regular"))
 				return name.Substring (0, name.Length - " Regular".Length);
 			if (name.EndsWith (" Italic"))
 				return name.Substring (0, name.Length - " Italic".Length) + "-Italic";

@@ -55,11 +55,11 @@ namespace MonoTouch.Design.Server {
 
 			var httpPort = Environment.GetEnvironmentVariable ("HTTP_PORT");
 			if (httpPort != null) {
-				return new SocketCommandListener (IPAddress.Any, int.Parse (httpPort));
+				return new SocketCommandListener (IPAddress.Loopback, int.Parse (httpPort));
 			}
 
 			if (UseHttpListener) {
-				return new SocketCommandListener (IPAddress.Any, 8085);
+				return new SocketCommandListener (IPAddress.Loopback, 8085);
 			}
 
 			LoggingService.LogError ("You must specify either the `UNIX_PORT` or `HTTP_PORT` environment variable to launch the renderer");

@@ -249,7 +249,7 @@ namespace MonoTouch.Design.Server
 		{
 			CaseFold = 0x0010,
 			Prefix = 0x0020,
-			Suffix = 0x0040 + Prefix,
+			Suffix = 0x0040,
 			Substring = 0x0040 + Prefix,
 			Numeric = 0x0080,
 			Regex = 0x0100,
@@ -343,16 +343,23 @@ namespace MonoTouch.Design.Server
 						}
 
 						bool skip = false;
-						if (lastMessageId == null) {
+						var id = GetFieldAsString (response, AslKeyMsgId);
+						if (lastMessageId != null && long.Parse (id) <= long.Parse (lastMessageId)) {
 							skip = true;
 						}
 
+						long messageTime;
+						if (!long.TryParse (GetFieldAsString (response, AslKeyTime), out messageTime) || messageTime < time || messageTime > secs)
+							skip = true;
+
 						var message = GetFieldAsString (response, AslKeyMsg);
 						
-						response = GetNextMessageFromResponse (response);
+						response = GetNextMessageFromResponse (searchResults);
 
 						if (skip)
 						    continue;
+
+						lastMessageId = id;
 						
 						if (string.IsNullOrEmpty (message))
 							continue;
@@ -361,10 +368,10 @@ namespace MonoTouch.Design.Server
 					}
 				}
 			} finally {
-				if (response != IntPtr.Zero)
-					FreeResponse (response);
-				else if (searchResults != IntPtr.Zero)
-					FreeMessage (searchResults);
+				if (searchResults != IntPtr.Zero)
+					FreeResponse (searchResults);
+				if (emptyQuery != IntPtr.Zero)
+					FreeMessage (emptyQuery);
 				sw.Stop();
 
 				LoggingService.LogInfo("ASL Search took {0}ms", sw.ElapsedMilliseconds);

@@ -9,7 +9,7 @@ namespace MonoTouch.Design.Server {
 		public HttpCommandListener (string port)
 		{
 			listener = new HttpListener ();
-			listener.Prefixes.Add ("http://*:" + port + "/");
+			listener.Prefixes.Add ("http://localhost:" + port + "/");
 		}
 
 		public override void Listen ()

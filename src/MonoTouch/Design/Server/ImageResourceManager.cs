@@ -44,7 +44,7 @@ namespace MonoTouch.Design.Server
 				var sname = Runtime.GetNSObject (name);
 				loadedImageId = sname.ToString ();
 
-				toReturn = current.GetImage (loadedImageId);
+				toReturn = current?.GetImage (loadedImageId);
 			} 
 
 			return toReturn == null ? 

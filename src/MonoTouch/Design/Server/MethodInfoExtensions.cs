@@ -16,7 +16,7 @@ namespace MonoTouch.Design.Server
 
 		static bool IsOverrideOf (this MethodInfo method, MethodInfo baseMethod)
 		{
-			return method != baseMethod && method.GetBaseDefinition () == baseMethod;
+			return method.DeclaringType != baseMethod.DeclaringType && method.GetBaseDefinition () == baseMethod;
 		}
 	}
 }

@@ -36,7 +36,7 @@ namespace MonoTouch.Design.Server
 			if (vc is ProxiedWKInterfaceController) {
 				var controller = (UIViewController)((ProxiedUiKitObject)vc).ProxiedObject;
 
-				Preflight ((ProxiedUiKitObject)vc, controller.View, awaken: true);
+				Preflight ((ProxiedUiKitObject)vc, controller.View, awaken: false);
 
 				foreach (var sub in ((ProxiedWKInterfaceController)vc).Subviews)
 					Preflight (sub);

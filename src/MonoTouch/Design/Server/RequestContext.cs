@@ -37,12 +37,14 @@ namespace MonoTouch.Design.Server {
 					node.Parent = null;
 				}
 
-				lock (serializer) {
-					serializer.Serialize (stream, response);
-				}
-
-				foreach (var node in response.Payload.OfType<ModelObject> ()) {
-					node.Parent = q.Dequeue ();
+				try {
+					lock (serializer) {
+						serializer.Serialize (stream, response);
+					}
+				} finally {
+					foreach (var node in response.Payload.OfType<ModelObject> ()) {
+						node.Parent = q.Dequeue ();
+					}
 				}
 			} else {
 				lock (serializer) {

@@ -92,7 +92,7 @@ namespace MonoTouch.Design.Server
 				} else {
 					var renderUIView = renderer as UIView;
 					if (renderUIView != null) {
-						Window.RootViewController.View = renderUIView;
+						Window.RootViewController = new UIViewController { View = renderUIView };
 					}
 					nativeView.Window.Frame = new CGRect (0, 0, size.Width, size.Height);
 					nativeView.Frame = new CGRect (nativeView.Frame.X, nativeView.Frame.Y, size.Width, size.Height);
