@@ -90,9 +90,9 @@ namespace User {
 	public static readonly UIImage Icon = UIImage.FromBundle (""icon"");
 	public IconView (IntPtr handle) : base (handle) { }
 }");
-			OwnProcess.Run (AppContext.BaseDirectory, (send, session) => {
-				var classes = Assert.IsType<PostAssembliesResponse> (send (new PostAssembliesRequest { SessionId = session,
-					Assemblies = new [] { new AssemblyResource { Name = "IconViews", Content = dll } } })).Payload;
+			OwnProcess.Run (AppContext.BaseDirectory, (client, session) => {
+				var classes = client.Send<PostAssembliesResponse> (new PostAssembliesRequest { SessionId = session,
+					Assemblies = new [] { new AssemblyResource { Name = "IconViews", Content = dll } } }).Payload;
 				Assert.Null (classes ["IconView"].StaticCtorException);
 			});
 		}

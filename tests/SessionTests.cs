@@ -39,13 +39,8 @@ namespace CyneBex.Tests
 			} finally {
 				Environment.SetEnvironmentVariable ("UNIX_PORT", null);
 			}
-			using (var socket = new Socket (AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified)) {
-				socket.Connect (new UnixDomainSocketEndPoint (path));
-				var formatter = new BinaryMessageFormatter (new RobustifiedStream (new NetworkStream (socket)));
-				formatter.WriteAsync (new CreateSessionRequest ()).Wait ();
-				var response = Assert.IsType<CreateSessionResponse> (formatter.ReadAsync<CommandResponse> ().Result);
-				Assert.False (string.IsNullOrEmpty (response.Payload.Id));
-			}
+			using (var client = new Client (new UnixDomainSocketEndPoint (path)))
+				Assert.False (string.IsNullOrEmpty (client.CreateSession ()));
 		}
 
 		// HTTP_PORT listens on this machine's loopback address alone, not on its other addresses
@@ -53,22 +48,15 @@ namespace CyneBex.Tests
 		[Fact]
 		public void HttpPortListenerServesThisMachineAlone ()
 		{
-			var probe = new TcpListener (IPAddress.Loopback, 0);
-			probe.Start ();
-			var port = ((IPEndPoint) probe.LocalEndpoint).Port;
-			probe.Stop ();
+			var port = TestServer.FreePort ();
 			Environment.SetEnvironmentVariable ("HTTP_PORT", port.ToString ());
 			try {
 				TestServer.StartListening (CommandListener.Create ());
 			} finally {
 				Environment.SetEnvironmentVariable ("HTTP_PORT", null);
 			}
-			using (var tcp = new TcpClient ()) {
-				tcp.Connect (IPAddress.Loopback, port);
-				var formatter = new BinaryMessageFormatter (new RobustifiedStream (tcp.GetStream ()));
-				formatter.WriteAsync (new CreateSessionRequest ()).Wait ();
-				Assert.IsType<CreateSessionResponse> (formatter.ReadAsync<CommandResponse> ().Result);
-			}
+			using (var client = new Client (new IPEndPoint (IPAddress.Loopback, port)))
+				Assert.False (string.IsNullOrEmpty (client.CreateSession ()));
 			using (var tcp = new TcpClient ())
 				Assert.Throws<SocketException> (() => tcp.Connect (IPAddress.Parse ("127.0.0.2"), port));
 		}

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using MonoTouch.Design.Server;
 using Xunit;
@@ -29,11 +30,17 @@ namespace CyneBex.Tests
 		{
 			Environment.SetEnvironmentVariable ("XCODE_APP_ROOT", XcodeAppRoot);
 			Environment.SetEnvironmentVariable ("MONOTOUCH_ASSEMBLY_ROOT", AppContext.BaseDirectory);
+			var free = FreePort ();
+			StartListening (new SocketCommandListener (IPAddress.Loopback, free));
+			return free;
+		}
+
+		public static int FreePort ()
+		{
 			var probe = new TcpListener (IPAddress.Loopback, 0);
 			probe.Start ();
 			var free = ((IPEndPoint) probe.LocalEndpoint).Port;
 			probe.Stop ();
-			StartListening (new SocketCommandListener (IPAddress.Loopback, free));
 			return free;
 		}
 
@@ -64,54 +71,58 @@ namespace CyneBex.Tests
 		}
 	}
 
-	// The server as a process of its own, started from the folder given on a unix socket: the
-	// action gets a sender and a session id, and the process ends with it.
+	// The server as a process of its own, started from the folder given on a unix socket (on the
+	// Xcode install given, else the stand-in): the action gets a client and a session id, the
+	// process ends with it, and Run returns its log (standard error).
 	static class OwnProcess
 	{
-		public static void Run (string dir, Action<Func<CommandRequest, CommandResponse>, string> action)
+		public static string Run (string dir, Action<Client, string> action, string xcodeAppRoot = null)
 		{
 			var path = Path.Combine (Path.GetTempPath (), Guid.NewGuid () + ".sock");
 			var start = new ProcessStartInfo ("dotnet") { ArgumentList = { Path.Combine (dir, "CyneBex.iOS.dll") }, RedirectStandardError = true, RedirectStandardOutput = true };
 			start.Environment ["UNIX_PORT"] = path;
-			start.Environment ["XCODE_APP_ROOT"] = TestServer.XcodeAppRoot;
+			start.Environment ["XCODE_APP_ROOT"] = xcodeAppRoot ?? TestServer.XcodeAppRoot;
 			start.Environment ["MONOTOUCH_ASSEMBLY_ROOT"] = dir;
-			using (var server = Process.Start (start))
-			using (var socket = new Socket (AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified)) {
+			var log = new StringBuilder ();
+			using (var server = Process.Start (start)) {
 				try {
+					server.ErrorDataReceived += (sender, e) => { lock (log) log.AppendLine (e.Data); };
 					server.BeginErrorReadLine ();
 					server.BeginOutputReadLine ();
 					for (int i = 0; i < 300 && !File.Exists (path) && !server.HasExited; i++)
 						Thread.Sleep (100);
-					socket.Connect (new UnixDomainSocketEndPoint (path));
-					var formatter = new BinaryMessageFormatter (new RobustifiedStream (new NetworkStream (socket)));
-					Func<CommandRequest, CommandResponse> send = request => {
-						formatter.WriteAsync (request).Wait ();
-						return formatter.ReadAsync<CommandResponse> ().Result;
-					};
-					action (send, ((CreateSessionResponse) send (new CreateSessionRequest ())).Payload.Id);
+					using (var client = new Client (new UnixDomainSocketEndPoint (path)))
+						action (client, client.CreateSession ());
 				} finally {
 					server.Kill ();
 					server.WaitForExit ();
 					File.Delete (path);
 				}
 			}
+			lock (log)
+				return log.ToString ();
 		}
 	}
 
 	// The IDE's side of one connection.
 	sealed class Client : IDisposable
 	{
-		readonly TcpClient tcp;
+		readonly NetworkStream stream;
 		readonly BinaryMessageFormatter formatter;
 
-		public Client ()
+		public Client () : this (new IPEndPoint (IPAddress.Loopback, TestServer.Port))
 		{
-			tcp = new TcpClient ();
-			tcp.Connect (IPAddress.Loopback, TestServer.Port);
-			formatter = new BinaryMessageFormatter (new RobustifiedStream (tcp.GetStream ()));
 		}
 
-		public NetworkStream Stream => tcp.GetStream ();
+		public Client (EndPoint server)
+		{
+			var socket = new Socket (server.AddressFamily, SocketType.Stream, ProtocolType.Unspecified);
+			socket.Connect (server);
+			stream = new NetworkStream (socket, ownsSocket: true);
+			formatter = new BinaryMessageFormatter (new RobustifiedStream (stream));
+		}
+
+		public NetworkStream Stream => stream;
 
 		public CommandResponse Send (CommandRequest request)
 		{
@@ -133,7 +144,7 @@ namespace CyneBex.Tests
 
 		public void Dispose ()
 		{
-			tcp.Dispose ();
+			stream.Dispose ();
 		}
 	}
 }

@@ -139,7 +139,7 @@ namespace Demo {
 					File.Copy (file, Path.Combine (dir, Path.GetFileName (file)));
 				File.WriteAllBytes (Path.Combine (dir, "Xamarin.Forms.Xaml.dll"), Compile ("Xamarin.Forms.Xaml",
 					"namespace Xamarin.Forms.Xaml { static class XamlLoader { static object Create (string xaml, bool doNotThrow) => null; } }"));
-				OwnProcess.Run (dir, (send, session) => Assert.True (Render (send, session, Page ()).XamarinFormsTooOld));
+				OwnProcess.Run (dir, (client, session) => Assert.True (Render (client.Send, session, Page ()).XamarinFormsTooOld));
 			} finally {
 				Directory.Delete (dir, true);
 			}
