@@ -1,3 +1,5 @@
+using System;
+
 namespace CyneBex
 {
 	public class XamarinFormsDefaultConstructorNotFoundException : System.Exception
@@ -15,5 +17,17 @@ namespace CyneBex
 	{
 		public XamarinFormsBaseClassNotFoundException ()
 		{ }
+	}
+
+	public class UnsupportedTypeException : Exception
+	{
+		public UnsupportedTypeException (string typeName) : base (typeName)
+		{}
+	}
+
+	public class XamarinFormsInvalidXamlException : Exception
+	{
+		public XamarinFormsInvalidXamlException (int lineNumber) : base (lineNumber.ToString ())
+		{}
 	}
 }
