@@ -184,8 +184,8 @@ namespace MonoTouch.Design.Server
 			ParseAssert (ReadChar (reader) == '(', "Assert failed");
 			// Ignore value, can be NSSpace
 			if (PeekChar (reader) == 'N') {
-				const string s = "NSSpace";
-				foreach (var c in s) {
+				const string nsSpace = "NSSpace";
+				foreach (var c in nsSpace) {
 					ParseAssert (ReadChar (reader) == c, "Assert failed");
 				}
 				ParseAssert (ReadChar (reader) == '(', "Assert failed");
@@ -234,7 +234,7 @@ namespace MonoTouch.Design.Server
 		/// </summary>
 		static long[] ParseLayoutEquationExpression (TextReader reader)
 		{
-			var viewRef = ParseObjectDescription (reader);
+			var leftRef = ParseObjectDescription (reader);
 			ParseObjectMember (reader);
 			CleanWhiteSpace (reader);
 			ParseAssert (equationOperators.Contains (ReadChar (reader)), "Assert failed");
@@ -245,7 +245,7 @@ namespace MonoTouch.Design.Server
 			// A right-hand side that does not start with a number character is read as a second
 			// view reference.
 			if (! numberElements.Contains (PeekChar (reader))) {
-				var viewRef2 = ParseObjectDescription (reader);
+				var rightRef = ParseObjectDescription (reader);
 				ParseObjectMember (reader);
 				// Because ParseNumber can't handle values such as 1.2 there, 
 				// we optionally call it on the offset based on the next character being a whitespace.
@@ -254,10 +254,10 @@ namespace MonoTouch.Design.Server
 					ParseNumber (reader);
 					CleanWhiteSpace (reader);
 				}
-				return new [] { viewRef.Item1, viewRef2.Item1 };
+				return new [] { leftRef.Item1, rightRef.Item1 };
 			} else {
 				ParseNumber (reader);
-				return new [] { viewRef.Item1 };
+				return new [] { leftRef.Item1 };
 			}
 		}
 
