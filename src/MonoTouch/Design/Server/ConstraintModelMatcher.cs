@@ -46,22 +46,22 @@ namespace MonoTouch.Design.Server
 	            var conflictsArray = ObjCRuntime.Runtime.GetNSObject (conflictingConstraints) as NSArray;
 	            if (conflictsArray != null && current != null)
 	            {
-                    var archThing = new List<long> ();
+                    var hintViewIds = new List<long> ();
 	                for (nuint i = 0; i < conflictsArray.Count; ++i)
 	                {
                         var c = conflictsArray.GetItem<NSLayoutConstraint>(i);
 
                         var constraint = new ConflictingConstraint(c.GetNativeClass().Name, c.Handle.ToRawInt64());
                         if (c.FirstItem != null) {
-                            archThing.Add (c.FirstItem.Handle.ToRawInt64 ());
+                            hintViewIds.Add (c.FirstItem.Handle.ToRawInt64 ());
                         }
                         if (c.SecondItem != null) {
-                            archThing.Add (c.SecondItem.Handle.ToRawInt64 ());
+                            hintViewIds.Add (c.SecondItem.Handle.ToRawInt64 ());
                         }
 
-                        constraint.HintViewIds = archThing.ToArray ();
+                        constraint.HintViewIds = hintViewIds.ToArray ();
                         current.conflicts.Add (constraint);
-                        archThing.Clear ();
+                        hintViewIds.Clear ();
 	                }
 
 	                return;
@@ -136,10 +136,10 @@ namespace MonoTouch.Design.Server
 			if (conflict.HintViewIds.Length == 1) {
 				handle = conflict.HintViewIds[0];
 			} else {
-				foreach (var i in conflict.HintViewIds) {
+				foreach (var viewId in conflict.HintViewIds) {
 					ProxiedView v = null;
-					if (!handleViewCache.TryGetValue (i, out v))
-						v = FindProxiedView (root, i);
+					if (!handleViewCache.TryGetValue (viewId, out v))
+						v = FindProxiedView (root, viewId);
 
 					if (v != null && v.TranslatesAutoresizingMaskIntoConstraints) {
 						view = v;
@@ -183,9 +183,9 @@ namespace MonoTouch.Design.Server
 				if (!(v.ProxiedObject is UIView))
 					return null;
 
-				long hand = ((UIView)v.ProxiedObject).Handle.ToRawInt64 ();
-				handleViewCache[hand] = v;
-				if (hand == nativeHandle)
+				long handle = ((UIView)v.ProxiedObject).Handle.ToRawInt64 ();
+				handleViewCache[handle] = v;
+				if (handle == nativeHandle)
 					return v;
 			}
 			return null;
@@ -317,28 +317,28 @@ namespace MonoTouch.Design.Server
 
 		public static IEnumerable<string> GetLogLines (DateTime after, DateTime? before = null)
 		{
-			IntPtr emptyQuery = IntPtr.Zero, searchResults = IntPtr.Zero, response = IntPtr.Zero;
+			IntPtr query = IntPtr.Zero, searchResults = IntPtr.Zero, response = IntPtr.Zero;
 			var sw = Stopwatch.StartNew ();
 			try {
 				// ASL changed their ids of some events between iOS/OSX versions for some reason.
 				// Identifying the ids of these events is kind of a pain, so I'll just
 				// match on sender, which seems to be more stable between versions
 				string sender = "UIKit";
-				emptyQuery = CreateObject (AslType.Query);
-				SetQuery (emptyQuery, AslKeySender, sender, AslOperator.Equal);
+				query = CreateObject (AslType.Query);
+				SetQuery (query, AslKeySender, sender, AslOperator.Equal);
 
-				searchResults = Search (IntPtr.Zero, emptyQuery);
+				searchResults = Search (IntPtr.Zero, query);
 				if (searchResults != IntPtr.Zero) {
 					response = GetNextMessageFromResponse (searchResults);
 					while (response != IntPtr.Zero) {
 						long nanoSecs;
-						long time = ConvertToUnixTimestamp (after, out nanoSecs);
+						long afterSecs = ConvertToUnixTimestamp (after, out nanoSecs);
 
-						long secs;
+						long beforeSecs;
 						if (before.HasValue) {
-							secs = ConvertToUnixTimestamp (before.Value, out nanoSecs, true);
+							beforeSecs = ConvertToUnixTimestamp (before.Value, out nanoSecs, true);
 						} else {
-							secs = (long)(DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+							beforeSecs = (long)(DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 							nanoSecs = 0;
 						}
 
@@ -349,7 +349,7 @@ namespace MonoTouch.Design.Server
 						}
 
 						long messageTime;
-						if (!long.TryParse (GetFieldAsString (response, AslKeyTime), out messageTime) || messageTime < time || messageTime > secs)
+						if (!long.TryParse (GetFieldAsString (response, AslKeyTime), out messageTime) || messageTime < afterSecs || messageTime > beforeSecs)
 							skip = true;
 
 						var message = GetFieldAsString (response, AslKeyMsg);
@@ -370,8 +370,8 @@ namespace MonoTouch.Design.Server
 			} finally {
 				if (searchResults != IntPtr.Zero)
 					FreeResponse (searchResults);
-				if (emptyQuery != IntPtr.Zero)
-					FreeMessage (emptyQuery);
+				if (query != IntPtr.Zero)
+					FreeMessage (query);
 				sw.Stop();
 
 				LoggingService.LogInfo("ASL Search took {0}ms", sw.ElapsedMilliseconds);
