@@ -165,7 +165,7 @@ namespace MonoTouch.Design.Server
 				var nc = (UIKit.NSLayoutConstraint)ObjCRuntime.Runtime.GetNSObject (new IntPtr (conflict.ConstraintHandle));
 				constraint = root.WalkChildren ()
 				                  .OfType<Constraint> ()
-				                  .FirstOrDefault (c => (object)c.ProxiedObject == (object)nc);
+				                  .FirstOrDefault (c => c.ProxiedObject == nc);
 				                  
 				if (constraint == null)
 					LoggingService.LogWarning ("Unable to find proxied constraint for {0}", conflict);
