@@ -89,9 +89,9 @@ namespace CyneBex {
 			}
 		}
 
-		static Assembly GetOrLoadAssembly (AssemblyName assembly) {
-			var asm = AppDomain.CurrentDomain.GetAssemblies().SingleOrDefault(t => t.GetName().Name == assembly.Name);
-			asm = asm ?? Assembly.Load (assembly);
+		static Assembly GetOrLoadAssembly (AssemblyName assemblyName) {
+			var asm = AppDomain.CurrentDomain.GetAssemblies().SingleOrDefault(t => t.GetName().Name == assemblyName.Name);
+			asm = asm ?? Assembly.Load (assemblyName);
 			return asm;
 		}
 
@@ -219,8 +219,8 @@ namespace CyneBex {
 					return null;
 				 };
 				XamlFileProvider.SetValue(null, access_function);
-				var instance = topLevelType.GetConstructor(Type.EmptyTypes);
-				if (instance != null) {
+				var constructor = topLevelType.GetConstructor(Type.EmptyTypes);
+				if (constructor != null) {
 					return Activator.CreateInstance (topLevelType);
 				}
 				throw new XamarinFormsDefaultConstructorNotFoundException(topLevelType.FullName);
