@@ -28,14 +28,14 @@ namespace MonoTouch.Design
         public override void Draw(CoreGraphics.CGRect rect)
         {
             int indicatorCount = ServerParser.AtLeastiOS7 ? (ShowsHorizontalScrollIndicator ? 1 : 0) + (ShowsVerticalScrollIndicator ? 1 : 0) : 0;
-            bool longer = Subviews.Length > indicatorCount;
+            bool hasContent = Subviews.Length > indicatorCount;
             
             var bounds = Bounds.ToRectangleF ();
     
             var ctx = UIGraphics.GetCurrentContext ();
             if (ctx != null) {
                 ctx.SaveState ();
-                PlaceholderView.DrawPlaceholderBackground (ctx, (CGRect)bounds, longer);
+                PlaceholderView.DrawPlaceholderBackground (ctx, (CGRect)bounds, hasContent);
                 ctx.RestoreState ();
             }
             
