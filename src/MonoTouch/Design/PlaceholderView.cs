@@ -151,16 +151,16 @@ namespace MonoTouch.Design
 
             }
             else {
-                nfloat radius = 0;
+                nfloat centerY = 0;
 
                 if (Style.HasFlag (PlaceholderStyle.CenterView))
-                    radius = Frame.Height / 2;
+                    centerY = Frame.Height / 2;
                 else if (Style.HasFlag (PlaceholderStyle.CenterSuperview))
-                    radius = Superview.Frame.Height / 2 - Frame.Y;
+                    centerY = Superview.Frame.Height / 2 - Frame.Y;
                 
                 f = new CGRect (
                     f.X,
-                    (int)(radius - f.Height / 2),
+                    (int)(centerY - f.Height / 2),
                     f.Width,
                     f.Height
                 );
