@@ -8,24 +8,24 @@ namespace MonoTouch.Design
 	{
 		public static void TryConvertImage (this NSMutableDictionary self, string key, Func<NSString,UIImage> converter)
 		{
-			var inKey = (NSString)key;
+			var nsKey = (NSString)key;
 			UIImage img = null;
 
-			var src = (NSString)self [inKey];
+			var src = (NSString)self [nsKey];
 			if (src != null)
 				img = converter (src);
 
 			if (img == null)
-				self.Remove (inKey);
+				self.Remove (nsKey);
 			else
-				self [inKey] = img;
+				self [nsKey] = img;
 		}
 
 		public static void TrySetValue (this NSMutableDictionary self, string key, NSObject value)
 		{
-			var skey = (NSString)key;
-			if (!self.ContainsKey (skey)) {
-				self [skey] = value;
+			var nsKey = (NSString)key;
+			if (!self.ContainsKey (nsKey)) {
+				self [nsKey] = value;
 			}
 		}
 	}
