@@ -35,7 +35,7 @@ namespace MonoTouch.Design
             var ctx = UIGraphics.GetCurrentContext ();
             if (ctx != null) {
                 ctx.SaveState ();
-                PlaceholderView.DrawPlaceholderBackground (ctx, (CGRect)bounds, hasContent);
+                PlaceholderView.DrawPlaceholderBackground (ctx, bounds, hasContent);
                 ctx.RestoreState ();
             }
             
