@@ -43,7 +43,7 @@ namespace MonoTouch.Design
 			Reparse (element, cell, pe);
 			
 			var view = (ProxiedCollectionView)context.ModelObject;
-			var subview = (ProxiedView)view.Subviews[(int)indexPath.Item];
+			var subview = view.Subviews[(int)indexPath.Item];
 			subview.SetError (pe);
 			
 			AddWhiteBorder (cell);
