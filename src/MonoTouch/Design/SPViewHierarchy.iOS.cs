@@ -33,9 +33,7 @@ namespace MonoTouch.Design
 			ptr = SPGenerateViewHierarchyFromPlist_Xcode7 (plist.Handle, plistFileName.Handle, IntPtr.Zero, root.Handle,
 				IntPtr.Zero, 0);
 
-			var obj = ObjCRuntime.Runtime.GetNSObject<NSDictionary> (ptr);
-
-			return obj;
+			return ObjCRuntime.Runtime.GetNSObject<NSDictionary> (ptr);
 		}
 	}
 }
