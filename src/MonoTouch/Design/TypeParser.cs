@@ -75,21 +75,21 @@ namespace MonoTouch.Design
 			return ParseColor (e);
 		}
 
-		static System.Collections.Generic.Dictionary<string,int> nameToColorIndex;
+		static System.Collections.Generic.Dictionary<string,int> colorSpaceNameToIndex;
 
 		public static UIKit.UIColor ParseColor (XElement elem)
 		{
 			nfloat alpha = elem.AttributeOrDefault<float> ("alpha", 1);
-			var cs = elem.AttributeOrDefault ("colorSpace", null);
-			if (cs == "custom") // v3.x uses this
-				cs = elem.AttributeOrDefault ("customColorSpace", null);
+			var colorSpaceName = elem.AttributeOrDefault ("colorSpace", null);
+			if (colorSpaceName == "custom") // v3.x uses this
+				colorSpaceName = elem.AttributeOrDefault ("customColorSpace", null);
 
-			CoreGraphics.CGColorSpace space = null;
+			CoreGraphics.CGColorSpace colorSpace = null;
 			nfloat [] components = null;
 
-			if (cs != null) {
-				if (nameToColorIndex == null) {
-					nameToColorIndex = new System.Collections.Generic.Dictionary<string, int> (7) {
+			if (colorSpaceName != null) {
+				if (colorSpaceNameToIndex == null) {
+					colorSpaceNameToIndex = new System.Collections.Generic.Dictionary<string, int> (7) {
 						{ "genericCMYKColorSpace", 0 },
 						{ "deviceCMYK", 0 },
 						{ "calibratedWhite", 1 },
@@ -100,12 +100,12 @@ namespace MonoTouch.Design
 					};
 				}
 
-				int whichColorSpace;
-				if (nameToColorIndex.TryGetValue (cs, out whichColorSpace)) {
-					switch (whichColorSpace) {
+				int colorSpaceIndex;
+				if (colorSpaceNameToIndex.TryGetValue (colorSpaceName, out colorSpaceIndex)) {
+					switch (colorSpaceIndex) {
 						// CMYK
 						case 0: {
-							space = CoreGraphics.CGColorSpace.CreateDeviceCmyk ();
+							colorSpace = CoreGraphics.CGColorSpace.CreateDeviceCmyk ();
 							components = new nfloat [] {
 								elem.AttributeOrDefault<float> ("cyan", 0),
 								elem.AttributeOrDefault<float> ("magenta", 0),
@@ -122,7 +122,7 @@ namespace MonoTouch.Design
 
 						// RGB
 						case 2: {
-							space = CoreGraphics.CGColorSpace.CreateDeviceRGB ();
+							colorSpace = CoreGraphics.CGColorSpace.CreateDeviceRGB ();
 							components = new nfloat [] {
 								elem.AttributeOrDefault<float> ("red", 0),
 								elem.AttributeOrDefault<float> ("green", 0),
@@ -151,8 +151,8 @@ namespace MonoTouch.Design
 					return NativeExtensions.GetSystemColor (name);
 			}
 
-			if (space != null)
-				return UIKit.UIColor.FromCGColor (new CoreGraphics.CGColor (space, components));
+			if (colorSpace != null)
+				return UIKit.UIColor.FromCGColor (new CoreGraphics.CGColor (colorSpace, components));
 
 			LoggingService.LogError (string.Format ("Could not parse UIColor specified with the following data: '{0}'", elem.ToString ()));
 			return UIKit.UIColor.Clear;
