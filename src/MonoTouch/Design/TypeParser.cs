@@ -185,24 +185,24 @@ namespace MonoTouch.Design
 				if (NativeExtensions.ApplicationUsesLegacyUI)
 					return null;
 
-				string input = (string)elem.Attribute ("style");
-				switch (input) {
+				string textStyle = (string)elem.Attribute ("style");
+				switch (textStyle) {
 				case "UICTFontTextStyleHeadline1":
-					input = "UICTFontTextStyleHeadline";
+					textStyle = "UICTFontTextStyleHeadline";
 					break;
 				case "UICTFontTextStyleHeadline2":
-					input = "UICTFontTextStyleSubhead";
+					textStyle = "UICTFontTextStyleSubhead";
 					break;
 				}
-				return ServerTypeSystem.FromXmlFontStyle (input);
+				return ServerTypeSystem.FromXmlFontStyle (textStyle);
 			}
 
-			var psize = elem.AttributeOrDefault ("pointSize", null);
+			var pointSize = elem.AttributeOrDefault ("pointSize", null);
 			var size = elem.AttributeOrDefault ("size", null);
 
 			nfloat actualSize;
-			if (!String.IsNullOrEmpty (psize))
-				actualSize = (nfloat)psize.ToDesignerFloat ();
+			if (!String.IsNullOrEmpty (pointSize))
+				actualSize = (nfloat)pointSize.ToDesignerFloat ();
 			else if (!String.IsNullOrEmpty (size)) {
 				switch (size) {
 				case "button":
@@ -265,9 +265,9 @@ namespace MonoTouch.Design
 			}
 
 			if (useName) {
-				var fn = elem.AttributeOrDefault ("name", null);
-				if (fn != null) {
-					font = UIKit.UIFont.FromName (fn, actualSize);
+				var fontName = elem.AttributeOrDefault ("name", null);
+				if (fontName != null) {
+					font = UIKit.UIFont.FromName (fontName, actualSize);
 					if (font == null || font.Handle == IntPtr.Zero)
 						font = UIKit.UIFont.SystemFontOfSize (actualSize);
 				} else {
