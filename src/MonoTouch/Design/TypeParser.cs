@@ -202,7 +202,7 @@ namespace MonoTouch.Design
 
 			nfloat actualSize;
 			if (!String.IsNullOrEmpty (pointSize))
-				actualSize = (nfloat)pointSize.ToDesignerFloat ();
+				actualSize = pointSize.ToDesignerFloat ();
 			else if (!String.IsNullOrEmpty (size)) {
 				switch (size) {
 				case "button":
@@ -219,7 +219,7 @@ namespace MonoTouch.Design
 					break;
 				default:
 					try {
-						actualSize = (nfloat)size.ToDesignerFloat ();
+						actualSize = size.ToDesignerFloat ();
 					} catch {
 						actualSize = UIKit.UIFont.SystemFontSize;
 						LoggingService.LogError ("Font property 'size' has unsupported value of '{0}'. Ignoring this.", size);
