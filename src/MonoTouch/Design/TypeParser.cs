@@ -18,8 +18,7 @@ namespace MonoTouch.Design
 
 		public static UIKit.UIImage ParseImage (ParseContext ctx)
 		{
-			XAttribute attr = ctx.AsXAttribute;
-			return ((Design.Server.SessionController)ctx.Controller).ImageResources.GetImage (attr.Value);
+			return ((Design.Server.SessionController)ctx.Controller).ImageResources.GetImage (ctx.AsXAttribute.Value);
 		}
 
 		public static UIKit.UIDataDetectorType ParseDataDetector (ParseContext ctx)
@@ -71,8 +70,7 @@ namespace MonoTouch.Design
 
 		public static UIKit.UIColor ParseColor (ParseContext ctx)
 		{
-			XElement e = ctx.AsXElement;
-			return ParseColor (e);
+			return ParseColor (ctx.AsXElement);
 		}
 
 		static System.Collections.Generic.Dictionary<string,int> colorSpaceNameToIndex;
@@ -160,8 +158,7 @@ namespace MonoTouch.Design
 
 		public static UIKit.UIFont ParseFont (ParseContext ctx)
 		{
-			XElement e = ctx.AsXElement;
-			return ParseFont (e);
+			return ParseFont (ctx.AsXElement);
 		}
 
 		public static UIKit.UIFontWeight ParseFontWeight (XElement elem)
