@@ -121,7 +121,7 @@ namespace MonoTouch.Design
 			var frame = frameElement != null ? (RectangleF) context.Parser.ParseCore (new ParseContext (context, frameElement, null)) : RectangleF.Empty;
 			var layout = layoutElement != null ? (UICollectionViewLayout) context.Parser.ParseCore (new ParseContext (context, layoutElement, null)) : new UICollectionViewFlowLayout ();
 			UICollectionView result = null;
-			result = new UICollectionView ((CGRect) frame, layout) {
+			result = new UICollectionView (frame, layout) {
 				DataSource = new DesignCollectionViewSource (context)
 			};
 			if (layout is UICollectionViewFlowLayout)
@@ -132,9 +132,9 @@ namespace MonoTouch.Design
 		public static UICollectionViewFlowLayout CreateCollectionViewFlowLayout (ParseContext context)
 		{
 			var layout = new UICollectionViewFlowLayout ();
-			layout.HeaderReferenceSize = (CGSize) context.AsXElement.GetSize ("headerReferenceSize").GetValueOrDefault ();
-			layout.FooterReferenceSize = (CGSize) context.AsXElement.GetSize ("footerReferenceSize").GetValueOrDefault ();
-			layout.ItemSize = (CGSize) context.AsXElement.GetSize ("itemSize").GetValueOrDefault ();
+			layout.HeaderReferenceSize = context.AsXElement.GetSize ("headerReferenceSize").GetValueOrDefault ();
+			layout.FooterReferenceSize = context.AsXElement.GetSize ("footerReferenceSize").GetValueOrDefault ();
+			layout.ItemSize = context.AsXElement.GetSize ("itemSize").GetValueOrDefault ();
 
 			var insetElement = context.AsXElement.ElementByKey ("sectionInset") ?? new XElement ("inset");
 			layout.SectionInset = new UIEdgeInsets (
@@ -175,7 +175,7 @@ namespace MonoTouch.Design
 			if (style.HasValue)
 				cell = new UITableViewCell (style.Value, e.AttributeOrDefault ("reuseIdentifier", null));
 			else
-				cell = NativeExtensions.UITableViewCellWithFrameReuseIdentifier ((CGRect) RectangleF.Empty, e.AttributeOrDefault ("reuseIdentifier", null));
+				cell = NativeExtensions.UITableViewCellWithFrameReuseIdentifier (RectangleF.Empty, e.AttributeOrDefault ("reuseIdentifier", null));
 			return cell;
 		}
 
@@ -187,7 +187,7 @@ namespace MonoTouch.Design
 			if (styleAttribute == null)
 				tableView = new UITableView ();
 			else
-				tableView = new UITableView ((CGRect) RectangleF.Empty, ServerTypeSystem.XmlToEnum<UITableViewStyle> (styleAttribute.Value));
+				tableView = new UITableView (RectangleF.Empty, ServerTypeSystem.XmlToEnum<UITableViewStyle> (styleAttribute.Value));
 			XAttribute modeAttribute = e.Attribute ("dataMode");
 			if (modeAttribute != null && modeAttribute.Value == "prototypes")
 				tableView.TableFooterView = new PlaceholderView ("Table View", "Prototype Content", PlaceholderStyle.TableView);
@@ -269,7 +269,7 @@ namespace MonoTouch.Design
 
 		public static NSTextTab CreateTextTab (ParseContext context)
 		{
-			var option = (UITextAlignment) XmlEnumMapper.XmlToEnum<UITextAlignment> (
+			var option = XmlEnumMapper.XmlToEnum<UITextAlignment> (
 				context.AsXElement.AttributeOrDefault ("alignment", null));
 			float location = context.AsXElement.AttributeOrDefault ("location", 0f);
 			return new NSTextTab (option, location, new NSDictionary ());
@@ -350,7 +350,7 @@ namespace MonoTouch.Design
 			UIViewController viewController;
 			if (context.ParentModel is Scene) {
 				var scene = (Scene)context.ParentModel;
-				viewController = ((UIViewController)((ProxiedUiKitObject)scene.ViewController).ProxiedObject);
+				viewController = (UIViewController)scene.ViewController.ProxiedObject;
 			}
 			else if (context.ParentModel is LayoutGuides && context.ParentModel.Parent is ProxiedViewController) {
 				viewController = (UIViewController)((ProxiedViewController)context.ParentModel.Parent).ProxiedObject;
