@@ -120,8 +120,7 @@ namespace MonoTouch.Design
 			var layoutElement = context.AsXElement.ElementByKey ("collectionViewLayout");
 			var frame = frameElement != null ? (RectangleF) context.Parser.ParseCore (new ParseContext (context, frameElement, null)) : RectangleF.Empty;
 			var layout = layoutElement != null ? (UICollectionViewLayout) context.Parser.ParseCore (new ParseContext (context, layoutElement, null)) : new UICollectionViewFlowLayout ();
-			UICollectionView result = null;
-			result = new UICollectionView (frame, layout) {
+			var result = new UICollectionView (frame, layout) {
 				DataSource = new DesignCollectionViewSource (context)
 			};
 			if (layout is UICollectionViewFlowLayout)
@@ -160,11 +159,10 @@ namespace MonoTouch.Design
 				customView = new FlexibleSpaceView ();
 			if (systemItemValue == UIBarButtonSystemItem.FixedSpace)
 				customView = new FixedSpaceView ();
-			var item = new UIBarButtonItem (systemItemValue)
+			return new UIBarButtonItem (systemItemValue)
 			{
 				CustomView = customView
 			};
-			return item;
 		}
 
 		public static UITableViewCell CreateTableViewCell (ParseContext context)
