@@ -198,10 +198,10 @@ namespace MonoTouch.Design
 
 		public static UIActivityIndicatorView CreateActivityView (ParseContext context)
 		{
-			var v = new UIActivityIndicatorView ();
-			v.HidesWhenStopped = false;
-			v.Hidden = false;
-			return v;
+			var activityView = new UIActivityIndicatorView ();
+			activityView.HidesWhenStopped = false;
+			activityView.Hidden = false;
+			return activityView;
 		}
 
 		public static UITextField CreateTextField (ParseContext context)
@@ -267,10 +267,10 @@ namespace MonoTouch.Design
 
 		public static NSTextTab CreateTextTab (ParseContext context)
 		{
-			var option = XmlEnumMapper.XmlToEnum<UITextAlignment> (
+			var alignment = XmlEnumMapper.XmlToEnum<UITextAlignment> (
 				context.AsXElement.AttributeOrDefault ("alignment", null));
 			float location = context.AsXElement.AttributeOrDefault ("location", 0f);
-			return new NSTextTab (option, location, new NSDictionary ());
+			return new NSTextTab (alignment, location, new NSDictionary ());
 		}
 
 		public static UIPickerView CreatePickerView (ParseContext context)
