@@ -49,9 +49,9 @@ namespace MonoTouch.Design
 				return;
 			}
 
-			var ice = context.ModelObject as ProxiedWKInterfaceController;
-			if (ice != null) {
-				InstantiateAndMatchNativeObjects (ice, context);
+			var interfaceController = context.ModelObject as ProxiedWKInterfaceController;
+			if (interfaceController != null) {
+				InstantiateAndMatchNativeObjects (interfaceController, context);
 				return;
 			}
 			var view = context.ModelObject as ProxiedWKInterfaceView;
@@ -186,22 +186,22 @@ namespace MonoTouch.Design
 		static void RecursivePopulatePlist (ProxiedUiKitObject child, WKParseContext context)
 		{
 			var args = new object [] { child, context };
-			List<MethodInfo> gens;
+			List<MethodInfo> populaters;
 			lock (CachedPlistPopulaters) {
-				if (!CachedPlistPopulaters.TryGetValue (child.GetType (), out gens)) {
+				if (!CachedPlistPopulaters.TryGetValue (child.GetType (), out populaters)) {
 					Expression<Action> populate = () => PopulatePlist (child, context);
-					gens = Expressions.GetMethods (
-						args.Select (s => s.GetType()).ToArray (),
+					populaters = Expressions.GetMethods (
+						args.Select (arg => arg.GetType()).ToArray (),
 						populate,
 						InvokeMode.AllMatching
 					);
-					CachedPlistPopulaters [child.GetType()] = gens;
+					CachedPlistPopulaters [child.GetType()] = populaters;
 				}
 			}
 			// This is slowish due to args array and Method.Invoke,
 			// but no other alternative.
-			foreach (var gen in gens)
-				gen.Invoke (null, args);
+			foreach (var populater in populaters)
+				populater.Invoke (null, args);
 		}
 
 		static void MatchNativeObjects (WKParseContext context, NSDictionary resultDictionary)
@@ -218,13 +218,13 @@ namespace MonoTouch.Design
 				if (nativeKey == null)
 					continue;
 				
-				ProxiedUiKitObject value;
+				ProxiedUiKitObject model;
 
-				if (context.NativeViewMap.TryGetValue (nativeKey.Handle, out value)) {
-					value.ProxiedObject = pair.Value;
+				if (context.NativeViewMap.TryGetValue (nativeKey.Handle, out model)) {
+					model.ProxiedObject = pair.Value;
 
-					if (value.Parent is ProxiedWKInterfaceTableRow)
-						((ProxiedWKInterfaceTableRow)value.Parent).ProxiedObject = ((UIView)value.ProxiedObject).FindSuperview ("PUICTableViewCell");
+					if (model.Parent is ProxiedWKInterfaceTableRow)
+						((ProxiedWKInterfaceTableRow)model.Parent).ProxiedObject = ((UIView)model.ProxiedObject).FindSuperview ("PUICTableViewCell");
 				}
 			}
 		}
@@ -485,8 +485,8 @@ namespace MonoTouch.Design
 
 			model.IfHasProperty ("tintColor", elem => dict ["tintColor"] = TypeParser.ParseColor (elem));
 
-			model.IfHasProperty ("image", obj => {
-				dict ["image"] = (NSString)obj.Value;
+			model.IfHasProperty ("image", attr => {
+				dict ["image"] = (NSString)attr.Value;
 
 				dict.TryConvertImage ("image", context.GetImage);
 			});
@@ -512,8 +512,8 @@ namespace MonoTouch.Design
 			var dict = context.ItemPlist;
 
 			foreach (var image in new [] { "maximumImage", "minimumImage" }) {
-				model.IfHasProperty (image, obj => {
-					dict [image] = (NSString)obj.Value;
+				model.IfHasProperty (image, attr => {
+					dict [image] = (NSString)attr.Value;
 					dict.TryConvertImage (image, context.GetImage);
 				});
 			}
