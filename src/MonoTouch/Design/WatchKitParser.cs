@@ -104,7 +104,7 @@ namespace MonoTouch.Design
 			MatchNativeObjects (wkContext, nativeObjects);
 
 			// When the ProxiedWKInterfaceController.ProxiedObject is plugged in here, we'll do our special parsing 
-			((ProxiedUiKitObject)model).ProxiedObject = nativeObjects ["ROOT_CONTROLLER"];
+			model.ProxiedObject = nativeObjects ["ROOT_CONTROLLER"];
 
 			var rootView = nativeObjects ["ROOT_VIEW"] as UIScrollView;
 			if (rootView != null) {
@@ -153,7 +153,7 @@ namespace MonoTouch.Design
 			//watchOS 2
 			if (model is ProxiedWKUserNotificationInterfaceController) {
 				// Additionally apply type="wkUserNotificationInterfaceControllerTypeSimple"
-				var notificationCategory = ((ModelObject)model).Element.SafeElementByKey ("notificationCategory");
+				var notificationCategory = model.Element.SafeElementByKey ("notificationCategory");
 
 				var color = notificationCategory.SafeElementByKey ("sashColor");
 				if (color != null)
