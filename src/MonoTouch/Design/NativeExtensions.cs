@@ -699,28 +699,28 @@ namespace MonoTouch.Design
 
 		static void SwizzleCore(IntPtr methodHandle, ReplacementMethod0 replacement) {
 			IMP0 original = null;
-			IMP0 action = (id, sel2) => replacement(original, id, sel2);
+			IMP0 action = (id, sel) => replacement(original, id, sel);
 			GCHandle.Alloc(action, GCHandleType.Normal); // kept alive for the lifetime of the app
 			original = method_setImplementation(methodHandle, action);
 		}
 
 		static void SwizzleCore(IntPtr methodHandle, ReplacementMethod0CGSize replacement) {
 			IMP0CGSize original = null;
-			IMP0CGSize action = (id, sel2) => replacement(original, id, sel2);
+			IMP0CGSize action = (id, sel) => replacement(original, id, sel);
 			GCHandle.Alloc(action, GCHandleType.Normal); // kept alive for the lifetime of the app
 			original = method_setImplementation(methodHandle, action);
 		}
 
 		static void SwizzleCore(IntPtr methodHandle, ReplacementMethod1 replacement) {
 			IMP1 original = null;
-			IMP1 action = (id, sel2, arg1) => replacement(original, id, sel2, arg1);
+			IMP1 action = (id, sel, arg1) => replacement(original, id, sel, arg1);
 			GCHandle.Alloc(action, GCHandleType.Normal); // kept alive for the lifetime of the app
 			original = method_setImplementation(methodHandle, action);
 		}
 
 		static void SwizzleCore(IntPtr methodHandle, ReplacementMethod3 replacement) {
 			IMP3 original = null;
-			IMP3 action = (id, sel2, arg1, arg2, arg3) => replacement(original, id, sel2, arg1, arg2, arg3);
+			IMP3 action = (id, sel, arg1, arg2, arg3) => replacement(original, id, sel, arg1, arg2, arg3);
 			GCHandle.Alloc(action, GCHandleType.Normal); // kept alive for the lifetime of the app
 			original = method_setImplementation(methodHandle, action);
 		}
