@@ -216,10 +216,10 @@ namespace MonoTouch.Design
 
 		public static UIColor ToUIColor(this Tuple<float, float, float, float> color) {
 			return new UIColor(
-				(nfloat)color.Item1,
-				(nfloat)color.Item2,
-				(nfloat)color.Item3,
-				(nfloat)color.Item4
+				color.Item1,
+				color.Item2,
+				color.Item3,
+				color.Item4
 			);
 		}
 
@@ -231,7 +231,7 @@ namespace MonoTouch.Design
 				(nfloat) 1
 			});
 
-			return new CGColor(rgb, (nfloat) color.Item4);
+			return new CGColor(rgb, color.Item4);
 		}
 
 		public static bool CanGetRGBA(this UIColor color) {
@@ -557,8 +557,8 @@ namespace MonoTouch.Design
 
 		public static CGSize RoundToMultiples(this CGSize size, float value) {
 			return new CGSize(
-				(float)Math.Floor(size.Width / (float)value) * value,
-				(float)Math.Floor(size.Height / (float)value) * value
+				(float)Math.Floor(size.Width / value) * value,
+				(float)Math.Floor(size.Height / value) * value
 			);
 		}
 
