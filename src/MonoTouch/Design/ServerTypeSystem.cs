@@ -271,7 +271,7 @@ namespace MonoTouch.Design
 
 		public static PropertyInfo XmlPropertyToClrProperty (Type type, string xmlProperty)
 		{
-			string r = null;
+			string clrPropertyName = null;
 			PropertyInfo cachedResult;
 
 			// The cache key is the requested type, not the type where a rename was found, so
@@ -283,21 +283,21 @@ namespace MonoTouch.Design
 			// "AdjustsFontSizeToFitWidth" on the first step, while UISwitch with
 			// "contentVerticalAlignment" reaches UIControl and gets "VerticalAlignment".
 			for (var t = type; t != null; t = t.BaseType) {
-				if (XmlToClrPropMap.TryGetValue (Tuple.Create (t, xmlProperty), out r)) {
+				if (XmlToClrPropMap.TryGetValue (Tuple.Create (t, xmlProperty), out clrPropertyName)) {
 					break;
 				}
-				r = null;
+				clrPropertyName = null;
 			}
 			// Without a rename the XML name itself is searched, relying on the case-insensitive
 			// match; for example, "hidden" on a UILabel finds UIView's Hidden.
-			if (r == null)
-				r = xmlProperty;
+			if (clrPropertyName == null)
+				clrPropertyName = xmlProperty;
 
 			// Searches the requested type's public properties, including inherited ones. If
 			// several names differ only in case, the first one reflection returns is taken, and
 			// null is returned when none match.
 			var result = (from p in type.GetProperties ()
-				where p.Name.Equals (r, StringComparison.OrdinalIgnoreCase)
+				where p.Name.Equals (clrPropertyName, StringComparison.OrdinalIgnoreCase)
 				select p).FirstOrDefault ();
 
 			cachedResults.Add (Tuple.Create (type, xmlProperty), result);
