@@ -224,8 +224,8 @@ namespace MonoTouch.Design
 
 			if (xib != null)
 			{
-				foreach (var s in xib.Objects.OfType<ProxiedViewController>())
-					ApplyVariations(s);
+				foreach (var vc in xib.Objects.OfType<ProxiedViewController>())
+					ApplyVariations(vc);
 				foreach (var v in xib.Objects.OfType<ProxiedView>())
 					ApplyVariations(v);
 			}
@@ -266,17 +266,17 @@ namespace MonoTouch.Design
 			if (!NativeExtensions.ApplicationUsesLegacyUI)
 				window.TintColor = (UIColor)(context.Storyboard as Storyboard)?.GlobalTintColor;
 
-			var s1 = DateTime.Now;
+			var renderStart = DateTime.Now;
 			Render(context);
-			var renderTime = (DateTime.Now - s1).TotalMilliseconds;
+			var renderTime = (DateTime.Now - renderStart).TotalMilliseconds;
 
 			if (context.IsRoot)
 				if (context.Storyboard == null || context.Storyboard.UseAutolayout) 
 				{
-					var s = DateTime.Now;
+					var matchStart = DateTime.Now;
 					constraintMatcher.ParseLogsIfNecessary();
 					constraintMatcher.MatchConflictsWithModel(context.ModelObject);
-					LoggingService.LogInfo("Matching constraints took: {0}", (DateTime.Now - s).TotalMilliseconds);
+					LoggingService.LogInfo("Matching constraints took: {0}", (DateTime.Now - matchStart).TotalMilliseconds);
 				}
 
 			timer.Stop();
@@ -360,19 +360,19 @@ namespace MonoTouch.Design
 			var storyboard = context.ModelObject as Storyboard;
 			if (storyboard != null)
 			{
-				foreach (var scene in storyboard.Scenes)
+				foreach (var storyboardScene in storyboard.Scenes)
 				{
 					using (new NSAutoreleasePool())
-						RenderTheScene(scene, context);
+						RenderTheScene(storyboardScene, context);
 				}
 				return;
 			}
 
-			var scene2 = context.ModelObject as Scene;
-			if (scene2 != null) 
+			var scene = context.ModelObject as Scene;
+			if (scene != null) 
 			{
 				using (new NSAutoreleasePool())
-					RenderTheScene(scene2, context);
+					RenderTheScene(scene, context);
 				return;
 			}
 
@@ -384,11 +384,11 @@ namespace MonoTouch.Design
 				return;
 			}
 
-			var v1 = context.ModelObject as ProxiedView;
-			if (v1 != null) 
+			var view = context.ModelObject as ProxiedView;
+			if (view != null) 
 			{
 				using (new NSAutoreleasePool())
-					RenderTheView(v1, context);
+					RenderTheView(view, context);
 				return;
 			}
 
