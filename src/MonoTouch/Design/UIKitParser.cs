@@ -295,13 +295,13 @@ namespace MonoTouch.Design
 				}
 
 				var frame = model.Frame;
-				var model1 = model.Element;
+				var element = model.Element;
 				var obj = (model as ProxiedUiKitObject)?.ProxiedObject;
 				if (NativeExtensions.ApplicationUsesLegacyUI)
 				{
-					var inset = model1.GetInset("insetFor6xAndEarlier");
-					if (!inset.HasValue && model1.Name.LocalName == "variation")
-						inset = model1.Parent.GetInset("insetFor6xAndEarlier");
+					var inset = element.GetInset("insetFor6xAndEarlier");
+					if (!inset.HasValue && element.Name.LocalName == "variation")
+						inset = element.Parent.GetInset("insetFor6xAndEarlier");
 
 					if (inset.HasValue)
 					{
@@ -543,8 +543,8 @@ namespace MonoTouch.Design
 				// created on demand and attached together with the view's own constraints.
 				if (parentController != null)
 				{
-					var parentConstraints2 = (attachAllConstraints ? view.Constraints : FilterConstraints(view)).Where(c => c.Installed && IsLayoutGuideInvolvedIn(context, c)).Select(c => CreateLayoutGuideConstraintIfNecessary(context, parentController, c));
-					constraints = constraints.Concat(parentConstraints2).ToArray();
+					var layoutGuideConstraints = (attachAllConstraints ? view.Constraints : FilterConstraints(view)).Where(c => c.Installed && IsLayoutGuideInvolvedIn(context, c)).Select(c => CreateLayoutGuideConstraintIfNecessary(context, parentController, c));
+					constraints = constraints.Concat(layoutGuideConstraints).ToArray();
 				}
 
 				if (!view.TranslatesAutoresizingMaskIntoConstraints && IsConstrained(nativeView, constraints, parentConstraints))
@@ -621,20 +621,20 @@ namespace MonoTouch.Design
 
 				if (model is ProxiedStackView && model.Subviews.Length > 0)
 				{
-					var t2 = (UIView)model.ProxiedObject;
-					var view = t2.Superview;
+					var stackView = (UIView)model.ProxiedObject;
+					var stackSuperview = stackView.Superview;
 					var temporaryConstraints = model.GetSupportingConstraints().Where(t => t.Installed).ToArray();
 					var friendlyTemporaryConstraints = temporaryConstraints.Where(t => t.ParentView == model);
-					var view1 = friendlyTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
+					var friendlyNativeConstraints = friendlyTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
 					var superviewTemporaryConstraints = temporaryConstraints.Where(t => t.ParentView == model.Parent);
-					var view2 = superviewTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
+					var superviewNativeConstraints = superviewTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
 
-					t2.AddConstraints(view1);
-					view.AddConstraints(view2);
+					stackView.AddConstraints(friendlyNativeConstraints);
+					stackSuperview.AddConstraints(superviewNativeConstraints);
 
-					var ambiguous = t2.GetLayoutVariablesWithAmbiguousValue().ToArray();
-					t2.RemoveConstraints(view1);
-					view.RemoveConstraints(view2);
+					var ambiguous = stackView.GetLayoutVariablesWithAmbiguousValue().ToArray();
+					stackView.RemoveConstraints(friendlyNativeConstraints);
+					stackSuperview.RemoveConstraints(superviewNativeConstraints);
 
 					if (temporaryConstraints.Length == 0 || ambiguous.Any(t => t == ConstraintTypeFlags.Width))
 						width = null;
@@ -738,12 +738,12 @@ namespace MonoTouch.Design
 			var firstAttribute = DesignerLayoutAttributeToUIKitLayoutAttribute(constraint.FirstAttribute);
 			var secondAttribute = DesignerLayoutAttributeToUIKitLayoutAttribute(constraint.SecondAttribute);
 
-			object l;
-			context.Cache.TryGetValue(constraint.FirstItem, out l);
-			object l1;
-			context.Cache.TryGetValue(constraint.SecondItem, out l1);
+			object firstItem;
+			context.Cache.TryGetValue(constraint.FirstItem, out firstItem);
+			object secondItem;
+			context.Cache.TryGetValue(constraint.SecondItem, out secondItem);
 
-			var result = NSLayoutConstraint.Create((INativeObject)l, firstAttribute, (NSLayoutRelation)(int)constraint.Relation, (INativeObject)l1, secondAttribute, constraint.Multiplier, constraint.Constant);
+			var result = NSLayoutConstraint.Create((INativeObject)firstItem, firstAttribute, (NSLayoutRelation)(int)constraint.Relation, (INativeObject)secondItem, secondAttribute, constraint.Multiplier, constraint.Constant);
 			constraint.ProxiedObject = result;
 			return result;
 		}
@@ -1190,12 +1190,12 @@ namespace MonoTouch.Design
 			{
 				if (view.HasPlaceholderIntrinsicWidth || view.HasPlaceholderIntrinsicHeight) {
 					try {
-						var t = frameView.IntrinsicContentSize;
+						var intrinsicSize = frameView.IntrinsicContentSize;
 						if (view.HasPlaceholderIntrinsicWidth)
-							t.Width = (nfloat)view.PlaceholderIntrinsicSize.Width;
+							intrinsicSize.Width = (nfloat)view.PlaceholderIntrinsicSize.Width;
 						if (view.HasPlaceholderIntrinsicHeight)
-							t.Height = (nfloat)view.PlaceholderIntrinsicSize.Height;
-						frameView.SetIntrinsicContentSize(t);
+							intrinsicSize.Height = (nfloat)view.PlaceholderIntrinsicSize.Height;
+						frameView.SetIntrinsicContentSize(intrinsicSize);
 					} catch (Exception ex) {
 						view.SetError(ex);
 					}
@@ -1292,13 +1292,13 @@ namespace MonoTouch.Design
 						subview.SetFrame(new RectangleF(PointF.Empty, subview.GetFrame(startConstraintUpdatePhase).Size), startConstraintUpdatePhase);
 				}
 
-				var t1 = view as ProxiedTableView;
-				if (t1 != null && !t1.IsPrototype)
+				var tableModel = view as ProxiedTableView;
+				if (tableModel != null && !tableModel.IsPrototype)
 				{
 					var table = (UITableView)frameView;
 					// Update cell frames
 					var i = 0;
-					foreach (var section in t1.Subviews.OfType<ProxiedTableViewSection>())
+					foreach (var section in tableModel.Subviews.OfType<ProxiedTableViewSection>())
 					{
 						var sectionFrame = table.RectForSection(i).ToRectangleF();
 						var j = 0;
@@ -1409,8 +1409,8 @@ namespace MonoTouch.Design
 
 			if (view.Subviews != null)
 			{
-				foreach (var subview1 in view.Subviews)
-					RefreshSizeProperties(subview1);
+				foreach (var subview in view.Subviews)
+					RefreshSizeProperties(subview);
 			}
 		}
 
