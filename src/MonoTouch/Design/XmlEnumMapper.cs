@@ -13,8 +13,8 @@ namespace MonoTouch.Design {
 		{
 			XmlToEnumMap = CreateXmlToEnumMap ();
 
-			foreach (var xml in XmlToEnumMap)
-				EnumToXmlMap.Add (Tuple.Create (xml.Key.Item1, xml.Value), xml.Key.Item2);
+			foreach (var entry in XmlToEnumMap)
+				EnumToXmlMap.Add (Tuple.Create (entry.Key.Item1, entry.Value), entry.Key.Item2);
 		}
 
 		static Dictionary<XmlEnumValue, string> CreateXmlToEnumMap ()
