@@ -162,9 +162,9 @@ namespace MonoTouch.Design
 		protected override bool ParseFromXml(ParseContext context, out object result)
 		{
 			Type customType = null;
-			var c = context.AsXElement.AttributeOrDefault("customClass");
-			if (!String.IsNullOrWhiteSpace(c))
-				customType = ((Server.CustomClassManager)context.CustomClassManager).ToType(c);
+			var customClassName = context.AsXElement.AttributeOrDefault("customClass");
+			if (!String.IsNullOrWhiteSpace(customClassName))
+				customType = ((Server.CustomClassManager)context.CustomClassManager).ToType(customClassName);
 
 			Type type;
 			if (!ServerTypeSystem.XmlTypeToClrType(context.LocalName, out type, context.IsWatchKitStoryboard))
@@ -1461,12 +1461,12 @@ namespace MonoTouch.Design
 			var udra = context.AsXElement.Element("userDefinedRuntimeAttributes");
 			if (udra != null)
 			{
-				var int_to_property = new Dictionary<string, PropertyInfo>();
+				var selector_to_property = new Dictionary<string, PropertyInfo>();
 				foreach (var prop in result.GetType().GetProperties())
 				{
 					var attributes = prop.GetCustomAttributes(typeof(ExportAttribute), true);
 					foreach (var attribute in attributes)
-						int_to_property[((ExportAttribute)attribute).Selector ?? prop.Name] = prop;
+						selector_to_property[((ExportAttribute)attribute).Selector ?? prop.Name] = prop;
 				}
 
 				foreach (var ra in udra.Elements("userDefinedRuntimeAttribute"))
@@ -1474,7 +1474,7 @@ namespace MonoTouch.Design
 					PropertyInfo prop = null;
 					var keyPath = ra.AttributeOrDefault("keyPath");
 					var native = result as UIView;
-					if (string.IsNullOrEmpty(keyPath) || ((keyPath != "layer.cornerRadius" || native == null) && !int_to_property.TryGetValue(keyPath, out prop)))
+					if (string.IsNullOrEmpty(keyPath) || ((keyPath != "layer.cornerRadius" || native == null) && !selector_to_property.TryGetValue(keyPath, out prop)))
 						continue;
 					
 					try
@@ -1494,10 +1494,10 @@ namespace MonoTouch.Design
 								value = ra.AttributeOrDefault("value");
 								if (value == null)
 								{
-									var val = ra.ElementByKey("value");
-									if (val == null)
+									var valueElement = ra.ElementByKey("value");
+									if (valueElement == null)
 										continue;
-									value = ParseCore(new ParseContext(context, val));
+									value = ParseCore(new ParseContext(context, valueElement));
 								}
 								break;
 						}
@@ -1546,9 +1546,9 @@ namespace MonoTouch.Design
 				var content = element.AttributeOrDefault("content");
 				if (string.IsNullOrEmpty(content))
 				{
-					var c = element.ElementByKey("content");
-					if (c != null)
-						content = c.Value;
+					var contentElement = element.ElementByKey("content");
+					if (contentElement != null)
+						content = contentElement.Value;
 				}
 				value.Append(new NSAttributedString(content ?? "", dict));
 			}
@@ -1673,8 +1673,8 @@ namespace MonoTouch.Design
 				native.SetItems(model.Subviews.Select(s => (UINavigationItem)s.ProxiedObject).ToArray(), false);
 			else if (context.ElementKey == "titleTextAttributes")
 			{
-				var c = context.CreateSubcontext();
-				var dict = (UIStringAttributes)ParseCore(c);
+				var subcontext = context.CreateSubcontext();
+				var dict = (UIStringAttributes)ParseCore(subcontext);
 				if (dict != null)
 					native.TitleTextAttributes = dict;
 			}
@@ -1712,9 +1712,9 @@ namespace MonoTouch.Design
 			}
 			if (context.AttributeName == "navigationBarHidden")
 			{
-				bool b = TypeParser.ParseBool(context);
-				model.NavigationBarHidden = b;
-				native.NavigationBarHidden = b;
+				bool hidden = TypeParser.ParseBool(context);
+				model.NavigationBarHidden = hidden;
+				native.NavigationBarHidden = hidden;
 				return true;
 			}
 
