@@ -425,7 +425,7 @@ namespace MonoTouch.Design
 			var metrics = view.SimulatedMetrics;
 			if (context.Storyboard != null && view.Parent is Xib && view.HasSimulatedMetrics)
 				metrics = context.Storyboard.CalculateMetrics(view);
-			Server.Renderer.ApplyMetrics(metrics, (UIWindow)context.Window, view, view.ProxiedObject);
+			Server.Renderer.ApplyMetrics(metrics, window, view, view.ProxiedObject);
 
 			if (native != null)
 			{
@@ -447,7 +447,7 @@ namespace MonoTouch.Design
 			AttachConstraints(view, context, false);
 			RefreshFrames(view, context, false);
 
-			RecursiveRender((UIWindow)context.Window, view);
+			RecursiveRender(window, view);
 
 			RefreshFrames(view, context, false);
 			AttachConstraints(view, context, true);
@@ -743,7 +743,7 @@ namespace MonoTouch.Design
 			object secondItem;
 			context.Cache.TryGetValue(constraint.SecondItem, out secondItem);
 
-			var result = NSLayoutConstraint.Create((INativeObject)firstItem, firstAttribute, (NSLayoutRelation)(int)constraint.Relation, (INativeObject)secondItem, secondAttribute, constraint.Multiplier, constraint.Constant);
+			var result = NSLayoutConstraint.Create((INativeObject)firstItem, firstAttribute, (NSLayoutRelation)constraint.Relation, (INativeObject)secondItem, secondAttribute, constraint.Multiplier, constraint.Constant);
 			constraint.ProxiedObject = result;
 			return result;
 		}
@@ -937,7 +937,7 @@ namespace MonoTouch.Design
 			for (var i = 0; i < models.Length; i++)
 			{
 				if (subviews[i] is FixedSpaceView)
-					subviews[i].Frame = new RectangleF(0, 0, (float)((ProxiedBarButtonItem)models[i]).Width.GetValueOrDefault(), 0);
+					subviews[i].Frame = new RectangleF(0, 0, ((ProxiedBarButtonItem)models[i]).Width.GetValueOrDefault(), 0);
 			}
 
 			// Space flexible items
@@ -1011,7 +1011,7 @@ namespace MonoTouch.Design
 			if (model.IsWatchKitStoryboard)
 			{
 				viewController.View.LayoutIfNeeded();
-				Server.Renderer.ApplyMetrics(metrics, (UIWindow)context.Window, model, viewController);
+				Server.Renderer.ApplyMetrics(metrics, window, model, viewController);
 			}
 
 			Server.Renderer.Preflight(model);
@@ -1075,7 +1075,7 @@ namespace MonoTouch.Design
 			}
 
 			if (!model.IsWatchKitStoryboard)
-				Server.Renderer.ApplyMetrics(metrics, (UIWindow)context.Window, model, viewController);
+				Server.Renderer.ApplyMetrics(metrics, window, model, viewController);
 
 			RefreshFrames(model, context, metrics, false);
 
@@ -1192,9 +1192,9 @@ namespace MonoTouch.Design
 					try {
 						var intrinsicSize = frameView.IntrinsicContentSize;
 						if (view.HasPlaceholderIntrinsicWidth)
-							intrinsicSize.Width = (nfloat)view.PlaceholderIntrinsicSize.Width;
+							intrinsicSize.Width = view.PlaceholderIntrinsicSize.Width;
 						if (view.HasPlaceholderIntrinsicHeight)
-							intrinsicSize.Height = (nfloat)view.PlaceholderIntrinsicSize.Height;
+							intrinsicSize.Height = view.PlaceholderIntrinsicSize.Height;
 						frameView.SetIntrinsicContentSize(intrinsicSize);
 					} catch (Exception ex) {
 						view.SetError(ex);
@@ -1437,7 +1437,7 @@ namespace MonoTouch.Design
 			var element = context.AsXElement;
 			if (native != null)
 			{
-				native.Alpha = (nfloat)element.AttributeOrDefault<float>("alpha", 1f);
+				native.Alpha = element.AttributeOrDefault<float>("alpha", 1f);
 				native.Opaque = element.AttributeOrDefault<bool>("opaque", true);
 
 				if (context.ViewsToHide.Contains(context.ModelObject.Id))
@@ -1774,7 +1774,7 @@ namespace MonoTouch.Design
 			{
 				source.SectionNames.Add(Tuple.Create<string, string>("     ", null));
 				var rows = new List<UITableViewCell>();
-				foreach (ProxiedTableViewCell cell in ((ProxiedView)model).Subviews.OfType<ProxiedTableViewCell>())
+				foreach (ProxiedTableViewCell cell in model.Subviews.OfType<ProxiedTableViewCell>())
 				{
 					var c = (UITableViewCell)cell.ProxiedObject;
 					rows.Add(c);
@@ -1786,11 +1786,11 @@ namespace MonoTouch.Design
 			}
 			else if (context.LocalName == "sections")
 			{
-				foreach (var section in ((ProxiedView)model).Subviews.OfType<ProxiedTableViewSection>())
+				foreach (var section in model.Subviews.OfType<ProxiedTableViewSection>())
 				{
 					source.SectionNames.Add(Tuple.Create(section.HeaderTitle, section.FooterTitle));
 					var rows = new List<UITableViewCell>();
-					foreach (var cell in ((ProxiedView)section).Subviews.Cast<ProxiedTableViewCell>())
+					foreach (var cell in section.Subviews.Cast<ProxiedTableViewCell>())
 					{
 						var c = (UITableViewCell)cell.ProxiedObject;
 						rows.Add(c);
@@ -2149,7 +2149,7 @@ namespace MonoTouch.Design
 			}
 			else if (context.AttributeName == "width")
 			{
-				native.Width = (nfloat)model.Frame.Width;
+				native.Width = model.Frame.Width;
 			}
 			else
 				return result;
