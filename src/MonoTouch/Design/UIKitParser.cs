@@ -2057,8 +2057,7 @@ namespace MonoTouch.Design
 
 		protected override bool ParseElement(VisualObject model, ParseContext context)
 		{
-			var result = base.ParseElement(model, context);
-			return result;
+			return base.ParseElement(model, context);
 		}
 
 		protected override bool ParseElement(ProxiedView model, ParseContext context)
