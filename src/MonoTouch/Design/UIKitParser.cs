@@ -645,7 +645,7 @@ namespace MonoTouch.Design
 				if (model.HasFrameElement) 
 				{
 					if (model.Parent is ProxiedStackView)
-						model.TemporaryConstraints = new[] { nativeView.IntrinsicContentSize.Width == -1 ? width : null, nativeView.IntrinsicContentSize.Height == -1 ? height : null }.Where(t => t != null).ToArray();
+						model.TemporaryConstraints = new[] { nativeView.IntrinsicContentSize.Width == UIView.NoIntrinsicMetric ? width : null, nativeView.IntrinsicContentSize.Height == UIView.NoIntrinsicMetric ? height : null }.Where(t => t != null).ToArray();
 					else
 						model.TemporaryConstraints = new[] { width, height }.Where(t => t != null).ToArray();
 					
