@@ -233,7 +233,7 @@ namespace MonoTouch.Design.Server
         // ASL Message structure keys
         private const string AslKeyTime = "Time";
         private const string AslKeyTimeNsec = "TimeNanoSec";
-        private const string AskKeyHost = "Host";
+        private const string AslKeyHost = "Host";
         private const string AslKeySender = "Sender";
         private const string AslKeyPid = "PID";
         private const string AslKeyMsg = "Message";
