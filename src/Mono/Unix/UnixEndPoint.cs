@@ -63,15 +63,15 @@ namespace Mono.Unix {
 			// decode it.
 			byte [] path = Encoding.Default.GetBytes (filename);
 
-			SocketAddress adress = new SocketAddress (AddressFamily, 2 /* af */ 
+			SocketAddress address = new SocketAddress (AddressFamily, 2 /* af */ 
 				+ path.Length
 				+ 1 /* null termination */);
 
 			for (int i = 0; i < path.Length; i ++)
-				adress [2 + i] = path [i];
+				address [2 + i] = path [i];
 
-			adress [2 + path.Length] = 0; // nullterminated
-			return adress;
+			address [2 + path.Length] = 0; // nullterminated
+			return address;
 		}
 
 		public override string ToString ()
