@@ -1449,7 +1449,7 @@ namespace MonoTouch.Design
 					if (native.Hidden)
 					{
 						native.Hidden = false;
-						native.Alpha = native.Alpha = native.Alpha * (nfloat)0.5f;
+						native.Alpha = native.Alpha * (nfloat)0.5f;
 					}
 				}
 			}
