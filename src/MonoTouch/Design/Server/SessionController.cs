@@ -402,16 +402,16 @@ namespace MonoTouch.Design.Server {
 					// failure is logged, and a decode failure makes the lazy value null.
 					var image = new Lazy<UIImage> (() => {
 						var data = NSData.FromArray (entry.Content);
-						var image1 = UIImage.LoadFromData (data);
-						if (image1 == null) {
+						var decoded = UIImage.LoadFromData (data);
+						if (decoded == null) {
 							LoggingService.LogError ("Could not load image resource '{0}'", entry.ResourceName);
 							return null;
 						}
-						image1 = image1.Scale ((CGSize) entry.Size);
-						if (image1 == null) {
+						decoded = decoded.Scale ((CGSize) entry.Size);
+						if (decoded == null) {
 							LoggingService.LogError ("Could not scale image resource '{0}' to size '{1}'", entry.ResourceName, entry.Size);
 						}
-						return image1;
+						return decoded;
 					});
 				
 					ImageResources.SetImage (entry.ResourceName, image);
@@ -580,7 +580,7 @@ namespace MonoTouch.Design.Server {
 		static extern nint CGFontRetain (nint font);
 
 		[DllImport ("/System/Library/Frameworks/CoreGraphics.framework/CoreGraphics", EntryPoint="CGDataProviderRetain")]
-		static extern nint CGDataProviderRetain (nint font);
+		static extern nint CGDataProviderRetain (nint provider);
 
 		static Dictionary <string, FontLibrary.FontInfo> FontResources;
 		static HashSet <byte[]> FontBuffers;
