@@ -292,17 +292,17 @@ namespace MonoTouch.Design.Server {
 		/// </summary>
 		bool ShouldUpdateFrameFromConstraints (bool freezeMisplacements, SizeClass sizeClass, ProxiedView view)
 		{
-			bool newXcode = ((ModelObject)view).Storyboard?.IsXcode8Format == true;
+			bool newXcode = view.Storyboard?.IsXcode8Format == true;
 
-			XElement variation = ((ProxiedUiKitObject)view).GetVariation (sizeClass);
-			XElement frameXml = sizeClass == SizeClass.Any ? ((ModelObject)view).Element : variation;
+			XElement variation = view.GetVariation (sizeClass);
+			XElement frameXml = sizeClass == SizeClass.Any ? view.Element : variation;
 
 			if (frameXml != null && frameXml.AttributeOrDefault ("misplaced", false)) {
 				if (!newXcode || variation != frameXml)
 					return false;
 			}
 
-			if (newXcode && ((ModelObject)view).Element != null && ((ModelObject)view).Element.AttributeOrDefault ("misplaced", false))
+			if (newXcode && view.Element != null && view.Element.AttributeOrDefault ("misplaced", false))
 				return false;
 
 			if (freezeMisplacements)
