@@ -167,7 +167,7 @@ namespace MonoTouch.Design.Server {
 			// IosVersion stays null when the device version string doesn't parse. Assemblies
 			// loaded from byte arrays have an empty Location, so the Where drops them from
 			// LoadedAssemblies.
-			var session = new DesignSession (id) {
+			Session = new DesignSession (id) {
 				IosVersion = !Version.TryParse (UIDevice.CurrentDevice.SystemVersion, out iosVersion) ? null : iosVersion,
 				XcodeVersion = ReadXcodeVersion (),
 				FontLibrary = this.FontLibrary,
@@ -175,7 +175,6 @@ namespace MonoTouch.Design.Server {
 				DefaultPredefinedColors = GetDefaultPredefinedColors (),
 				LoadedAssemblies = AppDomain.CurrentDomain.GetAssemblies ().Select (a => Path.GetFileName (a.Location)).Where (a => !String.IsNullOrEmpty (a)).ToArray ()
 			};
-			Session = session;
 			ImageResources = new ImageResourceManager ();
 
 			CustomClassManager = new CustomClassManager();
@@ -527,13 +526,12 @@ namespace MonoTouch.Design.Server {
 
 		FontLibrary.SystemFontInfo CreateFontInfo (string name, UIFont font, DeviceFamily[] devices)
 		{
-			var result = new FontLibrary.SystemFontInfo {
+			return new FontLibrary.SystemFontInfo {
 				Name = name,
 				FontFamily = font.FamilyName,
 				FontStyles = GetSystemFontStyles (name),
 				SupportedDevices = devices
 			};
-			return result;
 		}
 
 		static SerializableDictionary <string> cachedLocales;
