@@ -34,9 +34,9 @@ namespace MonoTouch.Design.Server
 				Preflight (vc.View);
 
 			if (vc is ProxiedWKInterfaceController) {
-				var controller = (UIViewController)((ProxiedUiKitObject)vc).ProxiedObject;
+				var controller = (UIViewController)vc.ProxiedObject;
 
-				Preflight ((ProxiedUiKitObject)vc, controller.View, awaken: false);
+				Preflight (vc, controller.View, awaken: false);
 
 				foreach (var sub in ((ProxiedWKInterfaceController)vc).Subviews)
 					Preflight (sub);
@@ -396,9 +396,9 @@ namespace MonoTouch.Design.Server
 			}
 
 			if (model is ProxiedViewController) {
-				((VisualObject)model).SetFrame (screenSize.ToRectangleF ());
+				model.SetFrame (screenSize.ToRectangleF ());
 			} else {
-				((VisualObject)model).SetFrame (viewSize.ToRectangleF ());
+				model.SetFrame (viewSize.ToRectangleF ());
 			}
 
 			var scene = model.Parent as Scene;
