@@ -260,8 +260,8 @@ namespace MonoTouch.Design.Server
 			if (model.ProxiedObject is UIView)
 				screenSize = ((UIView)model.ProxiedObject).Frame.ToRectangleF ();
 			if (metrics.Destination is SimulatedScreenMetrics) {
-				var w = (SimulatedScreenMetrics)metrics.Destination;
-				switch (w.Type) {
+				var screenMetrics = (SimulatedScreenMetrics)metrics.Destination;
+				switch (screenMetrics.Type) {
 				case "retina3.5":
 					screenSize = iPhoneStandard;
 					break;
@@ -284,11 +284,11 @@ namespace MonoTouch.Design.Server
 				}
 
 			} else if (metrics.Destination is SimulatedFreeformSizeMetrics) {
-				var w = (SimulatedFreeformSizeMetrics)metrics.Destination;
+				var freeformMetrics = (SimulatedFreeformSizeMetrics)metrics.Destination;
 				var view = !(model is ProxiedViewController) ? model as ProxiedView : ((ProxiedViewController)model).View;
 
-				if (!w.Size.IsEmpty)
-					screenSize = new RectangleF (PointF.Empty, w.Size);
+				if (!freeformMetrics.Size.IsEmpty)
+					screenSize = new RectangleF (PointF.Empty, freeformMetrics.Size);
 				else if (view != null) {
 					screenSize = ((UIView)view.ProxiedObject).Frame.ToRectangleF ();
 
