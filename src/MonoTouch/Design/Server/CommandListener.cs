@@ -117,7 +117,7 @@ namespace MonoTouch.Design.Server {
 					LoggingService.LogError ("Exception was: {0}", e);
 				}
 
-				var time1 = sw.ElapsedMilliseconds;
+				var renderTime = sw.ElapsedMilliseconds;
 
 				// render complete
 				try {
@@ -129,11 +129,11 @@ namespace MonoTouch.Design.Server {
 				}
 
 				sw.Stop ();
-				var time2 = sw.ElapsedMilliseconds;
+				var totalTime = sw.ElapsedMilliseconds;
 
 				GC.Collect (0, GCCollectionMode.Forced);
 				var memoryUsed = GC.GetTotalMemory(false) / (1024 * 1024);
-				LoggingService.LogInfo (String.Format ("{0}: Render:{1}ms Write:{2}ms MemoryUsed:{3}MB", "PreviewHost", time1, time2 - time1, memoryUsed));
+				LoggingService.LogInfo (String.Format ("{0}: Render:{1}ms Write:{2}ms MemoryUsed:{3}MB", "PreviewHost", renderTime, totalTime - renderTime, memoryUsed));
 			}
 
 			if (disconnect) {
@@ -223,9 +223,9 @@ namespace MonoTouch.Design.Server {
 			if (batch != null) {
 				var documentContext = doc.Element ("documentContext").Elements ().First ();
 
-				var sw = DateTime.Now;
+				var start = DateTime.Now;
 				var batchResults = batch.Elements ().Select (e => controller.LoadBatchedXml (documentContext, e, viewsToHide)).ToArray ();
-				LoggingService.LogInfo ("Performed batched reload in {0}ms", (int) (DateTime.Now - sw).TotalMilliseconds);
+				LoggingService.LogInfo ("Performed batched reload in {0}ms", (int) (DateTime.Now - start).TotalMilliseconds);
 				return new RenderStoryboardResponse () { Payload = batchResults };
 			}
 
@@ -239,20 +239,20 @@ namespace MonoTouch.Design.Server {
 			object[] results = null;
 
 			if (fullXml != null) {
-				var sw = DateTime.Now;
+				var start = DateTime.Now;
 				results = new[] { controller.LoadFullXml (fullXml.Elements ().Single (), freezeMisplacements, viewsToHide) };
-				LoggingService.LogInfo ("Reloaded full xml in {0}ms", (int) (DateTime.Now - sw).TotalMilliseconds);
+				LoggingService.LogInfo ("Reloaded full xml in {0}ms", (int) (DateTime.Now - start).TotalMilliseconds);
 			}
 
 			if (partialXml != null) {
-				var sw = DateTime.Now;
+				var start = DateTime.Now;
 				try {
 					results = controller.LoadOptimisedXml (partialXml.Elements ().ToArray (), freezeMisplacements, viewsToHide);
 				} catch (Exception e) {
 					LoggingService.LogError ("An error occurred during optimised reloading", e);
 					return new PartialReloadFailedErrorResponse ();
 				}
-				LoggingService.LogInfo ("Reloaded partial xml in {0}ms", (int) (DateTime.Now - sw).TotalMilliseconds);
+				LoggingService.LogInfo ("Reloaded partial xml in {0}ms", (int) (DateTime.Now - start).TotalMilliseconds);
 			}
 
 			if (results != null)
