@@ -224,7 +224,6 @@ namespace MonoTouch.Design.Server
 
 				var nsstring = new Foundation.NSString (label);
 				var stringSize = nsstring.GetStringSize (UIFont.PreferredBody, size);
-				var str2 = (NSString)nsstring;
 				var pt = new CGPoint (
 					center.X - (stringSize.Width / 2),
 					center.Y - (stringSize.Height / 2)
@@ -234,7 +233,7 @@ namespace MonoTouch.Design.Server
 					ForegroundColor = color
 				};
 
-				str2.DrawString (pt, attr);
+				nsstring.DrawString (pt, attr);
 
 				return UIGraphics.GetImageFromCurrentImageContext ();
 			} finally {
