@@ -169,11 +169,11 @@ namespace MonoTouch.Design.Server
 
 			font = FormatFontName (sfont.Substring (0, last));
 
-			var t = sfont.Substring (last + 1);
-			if (t.EndsWith ("pt"))
-				t = t.Substring (0, t.Length - "pt".Length);
+			var sizeText = sfont.Substring (last + 1);
+			if (sizeText.EndsWith ("pt"))
+				sizeText = sizeText.Substring (0, sizeText.Length - "pt".Length);
 
-			nfloat size = t.ToDesignerFloat ();
+			nfloat size = sizeText.ToDesignerFloat ();
 			if (size == 0)
 				size = UIFonts.SystemFontSize;
 			return UIFont.FromName (font, size);
