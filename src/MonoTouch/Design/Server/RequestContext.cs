@@ -31,9 +31,9 @@ namespace MonoTouch.Design.Server {
 			var response = untypedResponse as CommandResponse<object[]>;
 
 			if (response != null) {
-				var q = new Queue<ModelObject> ();
+				var parents = new Queue<ModelObject> ();
 				foreach (var node in response.Payload.OfType<ModelObject> ()) {
-					q.Enqueue (node.Parent);
+					parents.Enqueue (node.Parent);
 					node.Parent = null;
 				}
 
@@ -43,7 +43,7 @@ namespace MonoTouch.Design.Server {
 					}
 				} finally {
 					foreach (var node in response.Payload.OfType<ModelObject> ()) {
-						node.Parent = q.Dequeue ();
+						node.Parent = parents.Dequeue ();
 					}
 				}
 			} else {
