@@ -22,11 +22,9 @@ namespace MonoTouch.Design.Server
 		public override async Task<RobustifiedStream> AcceptStreamAsync ()
 		{
 			Socket socket;
-			RobustifiedStream robustifiedStream;
 
 			socket = await Listener.AcceptSocketAsync ();
-			robustifiedStream = new RobustifiedStream (new NetworkStream (socket, ownsSocket: true));
-			return robustifiedStream;
+			return new RobustifiedStream (new NetworkStream (socket, ownsSocket: true));
 		}
 	}
 }
