@@ -431,8 +431,8 @@ namespace MonoTouch.Design.Server
 					// with the result of calling the getter on the subclass (`BMXStatsViewController.ViewControllers` for example).
 					// Some subclasses aren't willing to return anything unless the controller has already been loaded (through 
 					// IDesignerApplication.LoadEmbeddedUserInterfaceObject). But! To truly be a container for the TabBarController we 
-					// `AddChildViewController` - that calls `LoadVoew` on the testTabBarController which in turn calls
-					// the getter on the subclass. We don't want that to happen since that is the whole point - to see if 'LoadVoew'
+					// `AddChildViewController` - that calls `LoadView` on the testTabBarController which in turn calls
+					// the getter on the subclass. We don't want that to happen since that is the whole point - to see if 'LoadView'
 					// will load the `ViewControllers` collection from `BMXStatsViewController.ViewControllers`. So
 					// for now lets just never add it as a child view controller.) 
 					var tabBarItem = parsedController.TabBarItem;
