@@ -72,8 +72,8 @@ namespace CyneBex.Tests
 	}
 
 	// The server as a process of its own, started from the folder given on a unix socket (on the
-	// Xcode install given, else the stand-in): the action gets a client and a session id, the
-	// process ends with it, and Run returns its log (standard error).
+	// Xcode install given, else the stand-in), connected to once it listens: the action gets a
+	// client and a session id, the process ends with it, and Run returns its log (standard error).
 	static class OwnProcess
 	{
 		public static string Run (string dir, Action<Client, string> action, string xcodeAppRoot = null)
@@ -89,9 +89,15 @@ namespace CyneBex.Tests
 					server.ErrorDataReceived += (sender, e) => { lock (log) log.AppendLine (e.Data); };
 					server.BeginErrorReadLine ();
 					server.BeginOutputReadLine ();
-					for (int i = 0; i < 300 && !File.Exists (path) && !server.HasExited; i++)
-						Thread.Sleep (100);
-					using (var client = new Client (new UnixDomainSocketEndPoint (path)))
+					Client client = null;
+					for (int i = 0; client == null; i++) {
+						try {
+							client = new Client (new UnixDomainSocketEndPoint (path));
+						} catch (SocketException) when (i < 300 && !server.HasExited) {
+							Thread.Sleep (100);
+						}
+					}
+					using (client)
 						action (client, client.CreateSession ());
 				} finally {
 					server.Kill ();
