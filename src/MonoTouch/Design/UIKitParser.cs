@@ -621,20 +621,18 @@ namespace MonoTouch.Design
 
 				if (model is ProxiedStackView && model.Subviews.Length > 0)
 				{
-					var stackView = (UIView)model.ProxiedObject;
-					var stackSuperview = stackView.Superview;
 					var temporaryConstraints = model.GetSupportingConstraints().Where(t => t.Installed).ToArray();
 					var friendlyTemporaryConstraints = temporaryConstraints.Where(t => t.ParentView == model);
 					var friendlyNativeConstraints = friendlyTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
 					var superviewTemporaryConstraints = temporaryConstraints.Where(t => t.ParentView == model.Parent);
 					var superviewNativeConstraints = superviewTemporaryConstraints.Select(t => (NSLayoutConstraint)t.ProxiedObject).Where(o => o != null).ToArray();
 
-					stackView.AddConstraints(friendlyNativeConstraints);
-					stackSuperview.AddConstraints(superviewNativeConstraints);
+					nativeView.AddConstraints(friendlyNativeConstraints);
+					superview.AddConstraints(superviewNativeConstraints);
 
-					var ambiguous = stackView.GetLayoutVariablesWithAmbiguousValue().ToArray();
-					stackView.RemoveConstraints(friendlyNativeConstraints);
-					stackSuperview.RemoveConstraints(superviewNativeConstraints);
+					var ambiguous = nativeView.GetLayoutVariablesWithAmbiguousValue().ToArray();
+					nativeView.RemoveConstraints(friendlyNativeConstraints);
+					superview.RemoveConstraints(superviewNativeConstraints);
 
 					if (temporaryConstraints.Length == 0 || ambiguous.Any(t => t == ConstraintTypeFlags.Width))
 						width = null;
